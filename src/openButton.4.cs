@@ -1,0 +1,796 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+using org.mariuszgromada.math.mxparser;
+using Nezix;
+
+public partial class openButton : MonoBehaviour
+{
+    void readXYZ(string lines)
+    {
+        pseudoAtomIndex.Clear();
+        pseudoAtomName.Clear();
+        pseudoAtomXPos.Clear();
+        pseudoAtomYPos.Clear();
+        pseudoAtomZPos.Clear();
+        pseudoAtomId.Clear();
+
+
+        using (StringReader str = new StringReader(lines))
+        {
+            // 2. Define string to hold file data and int to hold current line
+            string wholeLine = string.Empty;
+            int line = 1;
+            int k = 0;
+
+            // 3. Read line by line the file
+            while ((wholeLine = str.ReadLine()) != null)
+            {
+                // 4. Split the loaded text, with an empty space and the first line, that contains the number of atoms, the ground energy, etc, being removed
+                if (line == 1)
+                {
+                    nat = 0;
+                    // TryParse guards against a non-numeric count; if it fails nat stays 0 and
+                    // every later atom row is skipped.
+                    if (int.TryParse(wholeLine, out nat))
+                    {
+                        nat = (int.Parse(wholeLine));
+                        xPos = new double[nat];
+                        yPos = new double[nat];
+                        zPos = new double[nat];
+                        atomName = new string[nat];
+                        atomNameIndex = new int[nat];
+                    }
+                }
+                else if (line == 2)
+                {
+                }
+                else
+                {
+                    // Lines beyond nat atoms are still echoed to the text panel but not stored.
+                    if (k < nat)
+                    {
+                        // A null separator array splits on any whitespace, so tabs and runs of
+                        // spaces both work; each atom row needs a symbol and three coordinates.
+                        string[] parts = wholeLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+
+                        atomName[k] = parts[0];
+                        xPos[k] = double.Parse(parts[1]);
+                        yPos[k] = double.Parse(parts[2]);
+                        zPos[k] = double.Parse(parts[3]);
+                        k++;
+                    }
+
+                    m_MyText.text = m_MyText.text + "\n" + wholeLine;
+                }
+                line++;
+            }
+
+            Destroy(emptyParentRotationPivot);
+            emptyParentRotationPivot = new GameObject();
+
+            if (nat != 0)
+            {
+                for (var i = 0; i < nat; i++)
+                {
+                    pseudoAtomName.Add(atomName[i]);
+                    pseudoAtomXPos.Add(xPos[i]);
+                    pseudoAtomYPos.Add(yPos[i]);
+                    pseudoAtomZPos.Add(zPos[i]);
+
+                    // Every matching symbol appends an index, so pseudoAtomIndex only lines up
+                    // with pseudoAtomName when each name matches exactly one entry; an unknown
+                    // name leaves atomNameIndex at 0.
+                    for (int j = 0; j < elementSymbols.Length; j++)
+                    {
+                        if (atomName[i].Trim() == elementSymbols[j].Trim())
+                        {
+                            atomNameIndex[i] = j;
+                            pseudoAtomIndex.Add(j);
+                        }
+
+                    }
+
+
+                }
+
+                xMean = 0.0;
+                yMean = 0.0;
+                zMean = 0.0;
+                for (var i = 0; i < nat; i++)
+                {
+                    xMean = xMean + xPos[i];
+                    yMean = yMean + yPos[i];
+                    zMean = zMean + zPos[i];
+                }
+
+                // nat is non-zero here, so the mean never divides by zero.
+                xMean = xMean / nat;
+                yMean = yMean / nat;
+                zMean = zMean / nat;
+
+                emptyParentRotationPivot.transform.position = new Vector3((float)xMean, (float)yMean, (float)zMean);
+
+                m_cam = (transform.Find("Main Camera")).gameObject.GetComponent<Camera>();
+
+                // The camera is placed 15 units back along -z from the centre so it looks along +z
+                // at the molecule.
+                m_cam.transform.position = new Vector3((float)(xMean), (float)(yMean), (float)(zMean - 15.0));
+
+                this.drawAtoms();
+                
+                this.drawBonds();
+                
+                isMoleculeOpened = true;
+
+                // Labels are gathered by tag after drawAtoms, so this list holds every object
+                // tagged TextLabel in the scene, not just this file's.
+                textLabelsAtoms = Enumerable.ToList<GameObject>(GameObject.FindGameObjectsWithTag("TextLabel"));
+
+                Debug.Log("number of text labels " + textLabelsAtoms.Count);
+                    
+                // Without cell data, the box is the extent from drawBonds padded by 20 on each
+                // axis, so drawBonds must run first.
+                drawlatticeVector3A = new Vector3(xMaxExtent - xMinExtent + 20f, 0f, 0f);
+                drawlatticeVector3B = new Vector3(0f, yMaxExtent - yMinExtent + 20f, 0f);
+                drawlatticeVector3C = new Vector3(0f, 0f, zMaxExtent - zMinExtent + 20f);
+
+            }
+
+        }
+    }
+
+    void drawAtoms()
+    {
+
+        for (var i = 0; i < nat; i++)
+        {
+            s = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            s.AddComponent<MeshCollider>();    // creates a collider 
+            s.tag = "Atom";
+            s.name = (i).ToString();
+
+            pseudoAtomId.Add(i);
+
+            Material atomMaterial = new Material(Shader.Find("Standard"));
+            Color32 atomColorRGB = new Color32((byte)CPKcolorRGB[atomNameIndex[i],0], (byte)CPKcolorRGB[atomNameIndex[i], 1], (byte)CPKcolorRGB[atomNameIndex[i], 2], (byte) 255);
+            atomMaterial.SetFloat("_Metallic", 0.41f);
+            atomMaterial.SetFloat("_Glossiness", 0.56f);
+            atomMaterial.color = atomColorRGB;
+            s.GetComponent<Renderer>().material = atomMaterial;
+
+            // The primitive's rendered height is read so the scale lands on the tabulated radius
+            // whatever the mesh size; all three axes use the y size to stay round.
+            float currentYDiameter = (s.GetComponent<Renderer>().bounds.size.y);
+            Vector3 currentSphereScale = s.transform.localScale;
+            currentSphereScale.x = currentSphereScale.x * float.Parse(atomicRadius[atomNameIndex[i]]) / currentYDiameter;
+            currentSphereScale.y = currentSphereScale.y * float.Parse(atomicRadius[atomNameIndex[i]]) / currentYDiameter;
+            currentSphereScale.z = currentSphereScale.z * float.Parse(atomicRadius[atomNameIndex[i]]) / currentYDiameter;
+            s.transform.localScale = currentSphereScale;
+            s.transform.position = new Vector3((float) (xPos[i]), (float) (yPos[i]), (float) (zPos[i]));
+            s.transform.parent = emptyParentRotationPivot.transform;
+            GameObject textGO = new GameObject();
+            textGO.name = (i).ToString() + "textLabel";
+            textGO.tag = "TextLabel";
+            TextMesh textMesh = textGO.AddComponent<TextMesh>();
+
+            textMesh.text = i.ToString();
+            textMesh.characterSize = 0.1f;
+            textMesh.fontSize = 50;
+            textMesh.color = Color.black;
+            textGO.transform.position = s.transform.position;
+            // localPosition is set before parenting, and the pivot sits at the origin, so this
+            // equals the world position already set.
+            textMesh.transform.localPosition = s.transform.position;
+            textGO.transform.parent = emptyParentRotationPivot.transform;
+            // Labels face the camera once at creation; m_cam must be assigned before drawAtoms is
+            // called.
+            textGO.transform.LookAt(m_cam.transform);
+            // Labels start at zero scale, hidden until something else resizes them.
+            textGO.transform.localScale = new Vector3(0f,0f,0f);
+            // LookAt points the label's +z at the camera, and TextMesh reads from -z, so the half
+            // turn makes the text readable.
+            textMesh.transform.Rotate(0f, 180f, 0f);
+
+
+
+        }
+    }
+
+    void readCUB(string lines)
+    {
+        pseudoAtomIndex.Clear();
+        pseudoAtomName.Clear();
+        pseudoAtomXPos.Clear();
+        pseudoAtomYPos.Clear();
+        pseudoAtomZPos.Clear();
+        pseudoAtomId.Clear();
+
+
+
+        // With a positive atom count density data starts at line 8, so only atom rows at 7..6+nat
+        // are skipped before it; the else-if order makes atom rows win where the two ranges
+        // overlap.
+        int line2Start = 8;
+        // Bohr-to-Angstrom factor; every origin, step vector and atom coordinate is multiplied by
+        // it, e.g. a step of 0.2 becomes about 0.106.
+        float scaleUnit = 0.529177f;
+        Vector3 line3;
+        line3 = Vector3.zero;
+        int densCount = 0;
+        using (StringReader str = new StringReader(lines))
+        {
+            // 2. Define string to hold file data and int to hold current line
+            string wholeLine = string.Empty;
+            int line = 1;
+            int k = 0;
+            string[] parts;
+
+            // 3. Read line by line the file
+            while ((wholeLine = str.ReadLine()) != null)
+            {
+                if (line == 3)
+                {
+                    nat = 0;
+                    parts = wholeLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (int.TryParse(parts[0], out nat))
+                    {
+                        Debug.Log("Natoms =" + nat);
+                        nat = (int.Parse(parts[0]));
+                        // The sign is removed before allocating, so the arrays always get a
+                        // non-negative length.
+                        if(nat < 0)
+                        {
+                            nat = -nat;
+                            // A negative atom count marks an extra header line after the atoms, so
+                            // density starts one line later: with 3 atoms, 8 + 3 = 11, while the
+                            // atom rows still end at line 6 + nat.
+                            line2Start = 8 + nat;
+                        }
+                        line3.x = float.Parse(parts[1]) * scaleUnit;
+                        oriXInv.x = float.Parse(parts[1]) * scaleUnit;
+                        oriXInv.y = float.Parse(parts[2]) * scaleUnit;
+                        oriXInv.z = float.Parse(parts[3]) * scaleUnit;
+                        Debug.Log("Origin =" + oriXInv.x + "  " + oriXInv.y + "  " + oriXInv.z);
+                        xPos = new double[nat];
+                        yPos = new double[nat];
+                        zPos = new double[nat];
+                        atomName = new string[nat];
+                        atomNameIndex = new int[nat];
+                    }
+                }
+                else if (line == 4)
+                {
+                    parts = wholeLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    gridSize.x = int.Parse(parts[0]);
+                    dx.x = float.Parse(parts[1]) * scaleUnit;
+                    Debug.Log(wholeLine);
+                    Debug.Log("Nx = " + gridSize.x + ";dx = " + dx.x);
+                    dx.y = 0;
+                    dx.z = 0;
+                    dx.y = float.Parse(parts[2]) * scaleUnit;
+                    dx.z = float.Parse(parts[3]) * scaleUnit;
+                }
+                else if (line == 5)
+                {
+                    parts = wholeLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    gridSize.y = int.Parse(parts[0]);
+                    dy.y = float.Parse(parts[2]) * scaleUnit;
+                    Debug.Log("Ny = " + gridSize.y + ";dy = " + dy.y);
+                    dy.x = 0;
+                    dy.z = 0;
+                    dy.x = float.Parse(parts[1]) * scaleUnit;
+                    dy.z = float.Parse(parts[3]) * scaleUnit;
+                }
+                else if (line == 6)
+                {
+                    parts = wholeLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    gridSize.z = int.Parse(parts[0]);
+                    dz.z = float.Parse(parts[3]) * scaleUnit;
+                    // Grid arrays are allocated only here, so line 6 must be read before any
+                    // density value; e.g. 40 x 40 x 40 gives 64000 slots.
+                    totalSizeGrid = gridSize.x * gridSize.y * gridSize.z;
+
+                    densValPos = new float[totalSizeGrid];
+                    densValNeg = new float[totalSizeGrid];
+
+                    Debug.Log("Nz = " + gridSize.z + ";dz = " + dz.z);
+                    Debug.Log("Total Grid size: " + totalSizeGrid);
+                    dz.y = 0;
+                    dz.x = 0;
+                    dz.y = float.Parse(parts[2]) * scaleUnit;
+                    dz.x = float.Parse(parts[1]) * scaleUnit;
+                }
+                else if (line >= 7 && line <= 6 + nat)
+                {
+                    if (k < nat)
+                    {
+                        string[] parts2 = wholeLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+
+                        // Atom rows carry an atomic number, mapped to a symbol by position, so
+                        // elementSymbols must be ordered by atomic number starting at index 0 for
+                        // number 1; column 1 is skipped and x, y, z come from columns 2 to 4.
+                        atomName[k] = elementSymbols[int.Parse(parts2[0]) - 1];
+                        xPos[k] = double.Parse(parts2[2]) * scaleUnit;
+                        yPos[k] = double.Parse(parts2[3]) * scaleUnit;
+                        zPos[k] = double.Parse(parts2[4]) * scaleUnit;
+                        Debug.Log(atomName[k] + "  " + xPos[k] + "  " + yPos[k] + "  " + zPos[k]);
+                        k++;
+                    }
+
+                    m_MyText.text = m_MyText.text + "\n" + wholeLine;
+                }
+                else if (line >= line2Start)
+                {
+                    // The density block is split on plain spaces only, so tabs inside a row would
+                    // make float.Parse throw; every token on a line fills the next grid slot in
+                    // file order.
+                    string[] parts2 = wholeLine.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                    for (int i=0; i<parts2.Length; i++)
+                    {
+                        // densCount runs on across lines and is never bounded by totalSizeGrid, so
+                        // more values than Nx*Ny*Nz throw IndexOutOfRange and fewer leave trailing
+                        // zeros.
+                        densValPos[densCount] = float.Parse(parts2[i]);
+                        // The negative grid is the exact negation, so the negative isosurface can
+                        // reuse the same positive isovalue test on flipped signs.
+                        densValNeg[densCount] = -1.0f * float.Parse(parts2[i]);
+                        densCount++;
+                    }
+                }
+                line++;
+            }
+
+
+            // Each cell edge is the point count times its step vector, e.g. 40 points of 0.106
+            // give an edge of about 4.24.
+            drawlatticeVector3A = new Vector3(gridSize.x * dx.x, gridSize.x * dx.y, gridSize.x * dx.z);
+            drawlatticeVector3B = new Vector3(gridSize.y * dy.x, gridSize.y * dy.y, gridSize.y * dy.z);
+            drawlatticeVector3C = new Vector3(gridSize.z * dz.x, gridSize.z * dz.y, gridSize.z * dz.z);
+
+            Debug.Log(drawlatticeVector3A);
+            // watch is started by the caller; this measures read time only, before atoms or
+            // isosurfaces are built.
+            watch.Stop(); //Stop the program running time measuring
+
+            m_MyText.text = m_MyText.text + "\n\nTime Elapsed in reading the CUB file: " + (watch.ElapsedMilliseconds / 1000f);
+
+            Destroy(emptyParentRotationPivot);
+            emptyParentRotationPivot = new GameObject();
+            
+            if (nat != 0)
+            {
+                for (var i = 0; i < nat; i++)
+                {
+                    pseudoAtomName.Add(atomName[i]);
+                    pseudoAtomXPos.Add(xPos[i]);
+                    pseudoAtomYPos.Add(yPos[i]);
+                    pseudoAtomZPos.Add(zPos[i]);
+
+
+                    for (int j = 0; j < elementSymbols.Length; j++)
+                    {
+                        if (atomName[i].Trim() == elementSymbols[j].Trim())
+                        {
+                            atomNameIndex[i] = j;
+                            pseudoAtomIndex.Add(j);
+                        }
+
+                    }
+
+
+                }
+                
+
+                xMean = 0.0;
+                yMean = 0.0;
+                zMean = 0.0;
+                for (var i = 0; i < nat; i++)
+                {
+                    xMean = xMean + xPos[i];
+                    yMean = yMean + yPos[i];
+                    zMean = zMean + zPos[i];
+                }
+
+                xMean = xMean / nat;
+                yMean = yMean / nat;
+                zMean = zMean / nat;
+                Debug.Log("Center of .cub cell");
+
+                Debug.Log(drawlatticeVector3A / 2f + drawlatticeVector3B / 2f +
+                          drawlatticeVector3C / 2f);
+
+                Debug.Log("COM");
+                Debug.Log( new Vector3((float)xMean, (float)yMean, (float)zMean));
+
+
+                // The pivot sits at the cell centre plus the grid origin rather than at the atom
+                // mean, so atoms and isosurfaces rotate about the same point.
+                emptyParentRotationPivot.transform.position = drawlatticeVector3A / 2f + drawlatticeVector3B / 2f + drawlatticeVector3C / 2f + oriXInv;
+
+                m_cam = (transform.Find("Main Camera")).gameObject.GetComponent<Camera>();
+
+                m_cam.transform.position = new Vector3((float) (emptyParentRotationPivot.transform.position.x), (float) (emptyParentRotationPivot.transform.position.y), (float)(emptyParentRotationPivot.transform.position.z - 15));
+                this.drawAtoms();
+                this.drawBonds();
+               
+                isMoleculeOpened = true;
+
+                textLabelsAtoms = Enumerable.ToList<GameObject>(GameObject.FindGameObjectsWithTag("TextLabel"));
+
+                Debug.Log("number of text labels " + textLabelsAtoms.Count());
+                
+                this.drawIsosurface();
+            }
+        }
+    }
+
+    private Material createParticleMaterial(Shader particleShder)
+    {
+        Material particleMat = new Material(particleShder);
+
+        Texture defaultPartTexture = null;
+        var listPartTextures = Resources.FindObjectsOfTypeAll<Texture>();
+        foreach(var texture in listPartTextures)
+        {
+            if(texture.name == "Default-Particle")
+            {
+                defaultPartTexture = texture;
+            }
+        }
+
+        particleMat.mainTexture = defaultPartTexture;
+        return particleMat;
+    }
+    public void drawIsosurface()
+    {
+        // Every surface and wrapper from an earlier build is removed by name so rebuilding with a
+        // new isovalue does not stack copies.
+        if (GameObject.Find("isosurfacePos"))
+        {
+            SafeDestory(GameObject.Find("isosurfacePos"));
+        }
+        if (GameObject.Find("isosurfaceNeg"))
+        {
+            SafeDestory(GameObject.Find("isosurfaceNeg"));
+        }
+        if(GameObject.Find("isosurfacePos Particle System"))
+        {
+            SafeDestory(GameObject.Find("isosurfacePos Particle System"));
+        }
+        if (GameObject.Find("isosurfaceNeg Particle System"))
+        {
+            SafeDestory(GameObject.Find("isosurfaceNeg Particle System"));
+        }
+        if (GameObject.Find("isosurfacePos_Parent"))
+        {
+            SafeDestory(GameObject.Find("isosurfacePos_Parent"));
+        }
+        if (GameObject.Find("isosurfaceNeg_Parent"))
+        {
+            SafeDestory(GameObject.Find("isosurfaceNeg_Parent"));
+        }
+        watch = new Stopwatch();
+
+        // The pivot is reset to the cell centre before building, since the end of this method may
+        // have moved it off the origin offset.
+        emptyParentRotationPivot.transform.position = drawlatticeVector3A / 2f + drawlatticeVector3B / 2f + drawlatticeVector3C / 2f + oriXInv;
+        if(!isOnlyNegOn)
+        {
+            watch.Start();
+
+            mcbPos = new MarchingCubesBurst(densValPos, gridSize, oriXInv, dx, dy, dz);
+            Debug.Log("marching cubes initiatied");
+            mcbPos.computeIsoSurface(isoValuePos);
+            Debug.Log("Drawing positive isosurface with isovalue " + isoValuePos);
+            Debug.Log("Positive isosurface computed based on the positive isovalue");
+
+            Vector3[] verticesMCBPos = mcbPos.getVertices();
+            Vector3[] normalsMCBPos = mcbPos.getNormals();
+            // An isovalue outside the data range gives no vertices; the mesh or particle system is
+            // still created, just empty.
+            if (verticesMCBPos.Length == 0)
+            {
+                Debug.Log("Empty mesh");
+                mcbPos.Clean();
+            }
+            if (isParticleIsosurfaceOn)
+            {
+                GameObject surfacePos = new GameObject("isosurfacePos Particle System");
+                GameObject isosurface_object_posWrapper = new GameObject("isosurfacePos_Parent");
+                isosurface_object_posWrapper.transform.position = emptyParentRotationPivot.transform.position;
+                surfacePos.transform.parent = isosurface_object_posWrapper.transform;
+                isosurface_object_posWrapper.transform.rotation = emptyParentRotationPivot.transform.rotation;
+                isosurface_object_posWrapper.transform.parent = emptyParentRotationPivot.transform;
+
+                ParticleSystem ps = surfacePos.AddComponent<ParticleSystem>();
+                ps.playOnAwake = false;
+                ps.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+                ps.GetComponent<Renderer>().material = createParticleMaterial(particleShder);
+
+                // points is a field here but a local in the negative branch, so the field keeps
+                // only the positive particles.
+                points = new ParticleSystem.Particle[verticesMCBPos.Length];
+                for (int i = 0; i < verticesMCBPos.Length; i++)
+                {
+                    points[i].position = verticesMCBPos[i];
+                    points[i].startSize = 0.05f;
+                    points[i].startColor = color3IsoPosPart;
+                }
+                ps.SetParticles(points, points.Length);
+            }
+            else
+            {
+                int[] trianglesMCBPos = mcbPos.getTriangles();
+                Color32[] colorsMCBPos = new Color32[verticesMCBPos.Length];
+                Color32 colorRed = Color.red;
+                for (int i = 0; i < colorsMCBPos.Length; i++)
+                {
+                    colorsMCBPos[i] = colorRed;
+                }
+
+                GameObject surfacePos = new GameObject("isosurfacePos");
+                Mesh meshMCBPos = new Mesh();
+                // 32-bit indices let a surface exceed 65535 vertices, which fine grids easily
+                // reach.
+                meshMCBPos.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+                meshMCBPos.vertices = verticesMCBPos;
+                meshMCBPos.triangles = trianglesMCBPos;
+                meshMCBPos.colors32 = colorsMCBPos;
+                meshMCBPos.normals = normalsMCBPos;
+                surfacePos.AddComponent<MeshFilter>().mesh = meshMCBPos;
+                MeshRenderer currentRenderer = surfacePos.AddComponent<MeshRenderer>();
+
+
+                // This wrapper name differs from the one searched for above, so the mesh wrapper
+                // is not matched by that cleanup step.
+                GameObject isosurface_object_posWrapper = new GameObject("isofsurfacePos_Parent");
+                isosurface_object_posWrapper.transform.position = emptyParentRotationPivot.transform.position;
+                surfacePos.transform.parent = isosurface_object_posWrapper.transform;
+                isosurface_object_posWrapper.transform.rotation = emptyParentRotationPivot.transform.rotation;
+                isosurface_object_posWrapper.transform.parent = emptyParentRotationPivot.transform;
+
+                Material isoMaterial = new Material(Shader.Find("Standard"));
+                Color32 isoColorRGB = color3IsoPos;
+                isoMaterial.SetFloat("_Metallic", 0.41f);
+                isoMaterial.SetFloat("_Glossiness", 0.56f);
+                isoMaterial.SetColor("_Color", isoColorRGB);
+                // Any alpha below 255 switches the Standard shader to its fade setup; without the
+                // blend, ZWrite and keyword changes, the mode value alone would not render
+                // transparently.
+                if (color3IsoPos.a != 255)
+                {
+                    Debug.Log("Transparent Isosurface Material");
+                    isoMaterial.SetFloat("_Mode", 2);
+                    isoMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+                    isoMaterial.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+                    isoMaterial.SetInt("_ZWrite", 0);
+                    isoMaterial.DisableKeyword("_ALPHATEST_ON");
+                    isoMaterial.EnableKeyword("_ALPHABLEND_ON");
+                    isoMaterial.DisableKeyword("_ALPHAPREMULTIPLY_ON");
+                    // Queue 3000 draws after opaque geometry so atoms show through; 2000 is the
+                    // opaque queue.
+                    isoMaterial.renderQueue = 3000;
+                }
+                else
+                {
+                    Debug.Log("Opaque Isosurface Material");
+                    isoMaterial.SetFloat("_Mode", 1);
+                    isoMaterial.renderQueue = 2000;
+                }
+                currentRenderer.material = isoMaterial;
+            }
+            mcbPos.Clean();
+            watch.Stop(); //Stop the program running time measuring
+            m_MyText.text = m_MyText.text + "\n\nTime Elapsed in constructing the positive isosurface: " + (watch.ElapsedMilliseconds / 1000f);
+        }
+        if (!isOnlyPosOn)
+        {
+            // Restart zeroes the timer, so the negative time excludes the positive build.
+            watch.Restart();
+            mcbNeg = new MarchingCubesBurst(densValNeg, gridSize, oriXInv, dx, dy, dz);
+            mcbNeg.computeIsoSurface(isoValueNeg);
+            Debug.Log("Drawing negative isosurface with isovalue -" + isoValueNeg);
+            Debug.Log("Negative isosurface computed based on the negative isovalue");
+
+            Vector3[] verticesMCBNeg = mcbNeg.getVertices();
+            Vector3[] normalsMCBNeg = mcbNeg.getNormals();
+
+            if (verticesMCBNeg.Length == 0)
+            {
+                Debug.Log("Empty mesh");
+                mcbNeg.Clean();
+            }
+
+            if (isParticleIsosurfaceOn)
+            {
+                GameObject surfaceNeg = new GameObject("isosurfaceNeg Particle System");
+                GameObject isosurface_object_negWrapper = new GameObject("isosurfaceNeg_Parent");
+                isosurface_object_negWrapper.transform.position = emptyParentRotationPivot.transform.position;
+                surfaceNeg.transform.parent = isosurface_object_negWrapper.transform;
+                isosurface_object_negWrapper.transform.rotation = emptyParentRotationPivot.transform.rotation;
+                isosurface_object_negWrapper.transform.parent = emptyParentRotationPivot.transform;
+
+                ParticleSystem ps = surfaceNeg.AddComponent<ParticleSystem>();
+                ps.playOnAwake = false;
+                ps.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+                ps.GetComponent<Renderer>().material = createParticleMaterial(particleShder);
+
+                ParticleSystem.Particle[] points = new ParticleSystem.Particle[verticesMCBNeg.Length];
+                for (int i = 0; i < verticesMCBNeg.Length; i++)
+                {
+                    points[i].position = verticesMCBNeg[i];
+                    points[i].startSize = 0.05f;
+                    points[i].startColor = color3IsoNegPart;
+                }
+                ps.SetParticles(points, points.Length);
+            }
+            else
+            {
+
+                int[] trianglesMCBNeg = mcbNeg.getTriangles();
+                Color32[] colorsMCBNeg = new Color32[verticesMCBNeg.Length];
+                Color32 colorRed = Color.red;
+                for (int i = 0; i < colorsMCBNeg.Length; i++)
+                {
+                    colorsMCBNeg[i] = colorRed;
+                }
+
+                GameObject surfaceNeg = new GameObject("isosurfaceNeg");
+                Mesh meshMCBNeg = new Mesh();
+                meshMCBNeg.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+                meshMCBNeg.vertices = verticesMCBNeg;
+                meshMCBNeg.triangles = trianglesMCBNeg;
+                meshMCBNeg.colors32 = colorsMCBNeg;
+                meshMCBNeg.normals = normalsMCBNeg;
+                surfaceNeg.AddComponent<MeshFilter>().mesh = meshMCBNeg;
+                MeshRenderer currentRenderer = surfaceNeg.AddComponent<MeshRenderer>();
+
+                GameObject isosurface_object_negWrapper = new GameObject("isosurfaceNeg_Parent");
+                isosurface_object_negWrapper.transform.position = emptyParentRotationPivot.transform.position;
+                surfaceNeg.transform.parent = isosurface_object_negWrapper.transform;
+                isosurface_object_negWrapper.transform.rotation = emptyParentRotationPivot.transform.rotation;
+                isosurface_object_negWrapper.transform.parent = emptyParentRotationPivot.transform;
+
+                Material isoMaterial = new Material(Shader.Find("Standard"));
+                Color32 isoColorRGB = color3IsoNeg;
+                isoMaterial.SetFloat("_Metallic", 0.41f);
+                isoMaterial.SetFloat("_Glossiness", 0.56f);
+                isoMaterial.SetColor("_Color", isoColorRGB);
+
+                if (color3IsoNeg.a != 255)
+                {
+                    Debug.Log("Transparent Isosurface Material");
+                    isoMaterial.SetFloat("_Mode", 2);
+                    isoMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
+                    isoMaterial.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+                    isoMaterial.SetInt("_ZWrite", 0);
+                    isoMaterial.DisableKeyword("_ALPHATEST_ON");
+                    isoMaterial.EnableKeyword("_ALPHABLEND_ON");
+                    isoMaterial.DisableKeyword("_ALPHAPREMULTIPLY_ON");
+                    isoMaterial.renderQueue = 3000;
+                }
+                else
+                {
+                    Debug.Log("Opaque Isosurface Material");
+                    isoMaterial.SetFloat("_Mode", 1);
+                    isoMaterial.renderQueue = 2000;
+                }
+                currentRenderer.material = isoMaterial;
+            }
+            mcbNeg.Clean();
+
+            watch.Stop(); //Stop the program running time measuring
+            m_MyText.text = m_MyText.text + "\n\nTime Elapsed in constructing the negative isosurface: " + (watch.ElapsedMilliseconds / 1000f);
+        }
+        if (this.isShowUnitCellOn == true)
+        {
+            Debug.Log("Shifting parent object");
+            // With the unit cell shown, the pivot moves to the cell centre without the origin,
+            // matching where drawUnitCell places its parent.
+            emptyParentRotationPivot.transform.position = drawlatticeVector3A / 2f + drawlatticeVector3B / 2f + drawlatticeVector3C / 2f;
+        }
+    }
+    /// <summary>
+    /// Works on a copy, so the caller's array order is kept; an even count averages the two middle
+    /// values, e.g. {1,3,5,7} gives 4.
+    /// </summary>
+    public static float GetMedian(float[] sourceNumbers)
+    {
+        if (sourceNumbers == null || sourceNumbers.Length == 0)
+        {
+            throw new System.Exception("Median of empty array not defined.");
+        }
+
+        //make sure the list is sorted, but use a new array
+        float[] sortedPNumbers = (float[])sourceNumbers.Clone();
+        Array.Sort(sortedPNumbers);
+
+        //get the median
+        int size = sortedPNumbers.Length;
+        int mid = size / 2;
+        if (size % 2 == 0)
+        {
+            return (sortedPNumbers[mid] + sortedPNumbers[mid - 1]) / 2f;
+        }
+        return sortedPNumbers[mid];
+    }
+    /// <summary>
+    /// mXparser returns NaN rather than throwing for an expression it cannot evaluate.
+    /// </summary>
+    public double eval(string expression)
+
+    {
+
+        Expression expressionObject = new Expression(expression);
+
+        double value = expressionObject.calculate();
+
+        return value;
+
+    }
+    /// <summary>
+    /// Draws the 12 edges of the parallelepiped spanned by A, B and C from the origin; each edge
+    /// appears once.
+    /// </summary>
+    public void drawUnitCell(Vector3 A, Vector3 B, Vector3 C, GameObject parent)
+    {
+        Destroy(GameObject.Find("AxisOrigin"));
+        Material atomMaterial = new Material(Shader.Find("Standard"));
+        Color32 atomColorRGB = new Color32((byte)121, (byte)126, (byte)135, (byte)255);
+        atomMaterial.SetFloat("_Metallic", 0.41f);
+        atomMaterial.SetFloat("_Glossiness", 0.56f);
+        atomMaterial.color = atomColorRGB;
+
+
+        // The parent is moved to the cell centre before edges are created, so the edges keep their
+        // world positions as they are attached.
+        parent.transform.position = A / 2f + B / 2f + C / 2f;
+        this.drawCylindricalLineVector(A, Vector3.zero, atomMaterial, parent);
+        this.drawCylindricalLineVector(B, Vector3.zero, atomMaterial, parent);
+        this.drawCylindricalLineVector(C, Vector3.zero, atomMaterial, parent);
+        this.drawCylindricalLineVector((A + B), Vector3.zero + B, atomMaterial, parent);
+        this.drawCylindricalLineVector((A + C), Vector3.zero + C, atomMaterial, parent);
+        this.drawCylindricalLineVector((A + B + C), Vector3.zero + B + C, atomMaterial, parent);
+        this.drawCylindricalLineVector((B + A), Vector3.zero + A, atomMaterial, parent);
+        this.drawCylindricalLineVector((B + C), Vector3.zero + C, atomMaterial, parent);
+        this.drawCylindricalLineVector((B + A + C), Vector3.zero + A + C, atomMaterial, parent);
+        this.drawCylindricalLineVector((C + A), Vector3.zero + A, atomMaterial, parent);
+        this.drawCylindricalLineVector((C + B), Vector3.zero + B, atomMaterial, parent);
+        this.drawCylindricalLineVector((C + A + B), Vector3.zero + A + B, atomMaterial, parent);
+        this.drawAxis();
+    }
+
+
+
+
+    public void drawCylindricalLineVector(Vector3 vectorEnd, Vector3 vectorStart, Material mat, GameObject parent)
+    {
+        GameObject currentBond = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+        // The cylinder is centred between the two points, since the primitive's pivot is at its
+        // middle.
+        currentBond.transform.position = ((vectorEnd - vectorStart) / 2) + vectorStart;
+        currentBond.name = "UnitCell";
+
+        //Scale the current Cylinder based on the length
+        float currentCylinderLength = (currentBond.GetComponent<Renderer>().bounds.size.y);
+        Vector3 currentCylinderScale = currentBond.transform.localScale;
+        // Only length is rescaled from the rendered height; e.g. a mesh 2 units tall with an edge
+        // of 4.24 gets y scale multiplied by 2.12, while thickness is fixed at 0.05.
+        currentCylinderScale.y = currentCylinderScale.y * ((vectorEnd - vectorStart).magnitude) / currentCylinderLength;
+        currentCylinderScale.x = 0.05f;
+        currentCylinderScale.z = 0.05f;
+        currentBond.transform.localScale = currentCylinderScale;
+
+        //Rotate to exact angle
+        currentBond.transform.rotation = Quaternion.FromToRotation(Vector3.up, vectorEnd - vectorStart);
+        // Parenting after sizing keeps the world size; if the parent were scaled, the edge would
+        // be distorted.
+        currentBond.transform.parent = parent.transform;
+        currentBond.GetComponent<Renderer>().material = mat;
+    }
+}
