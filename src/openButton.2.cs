@@ -688,6 +688,20 @@ public partial class openButton : MonoBehaviour
         }
     }
 
+    bool IsPointerOverUIObject()
+    {
+        // Without an event system in the scene no UI element receives the pointer.
+        return UnityEngine.EventSystems.EventSystem.current != null && UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject();
+    }
+
+    /// <summary>
+    /// Every live object of this name, such as all copies of an atom or all 12 unit cell edges.
+    /// </summary>
+    GameObject[] FindGameObjectsWithName(string name)
+    {
+        return FindObjectsOfType<GameObject>().Where(go => go.name == name).ToArray();
+    }
+
     /// <summary>
     /// This toggles select mode and tints the button blue while it is on. The button must be named
     /// "SelectButton".

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TMPro;
@@ -199,6 +200,109 @@ public partial class openButton : MonoBehaviour
 
 
         }
+    }
+
+    /// <summary>
+    /// Joins every pair of atoms closer than 1.2 times the sum of their radii with two half bonds
+    /// that meet at the midpoint: Bond_i_j from atom i in its colour, and Bond_j_i from atom j. The
+    /// extents of the atoms are set first, since readXYZ reads them right after.
+    /// </summary>
+    void drawBonds()
+    {
+        List<Vector3> positions = atomPositions();
+        setExtents(positions);
+        for (int i = 0; i < nat; i++)
+        {
+            for (int j = i + 1; j < nat; j++)
+            {
+                float bondLimit = 1.2f * (float.Parse(atomicRadius[atomNameIndex[i]]) + float.Parse(atomicRadius[atomNameIndex[j]]));
+                if (Vector3.Distance(positions[i], positions[j]) < bondLimit)
+                {
+                    Vector3 midpoint = (positions[i] + positions[j]) / 2f;
+                    drawHalfBond(i, j, positions[i], midpoint);
+                    drawHalfBond(j, i, positions[j], midpoint);
+                }
+            }
+        }
+    }
+
+    void drawHalfBond(int atom, int otherAtom, Vector3 start, Vector3 end)
+    {
+        Material bondMaterial = new Material(Shader.Find("Standard"));
+        bondMaterial.SetFloat("_Metallic", 0.41f);
+        bondMaterial.SetFloat("_Glossiness", 0.56f);
+        bondMaterial.color = new Color32((byte)CPKcolorRGB[atomNameIndex[atom], 0], (byte)CPKcolorRGB[atomNameIndex[atom], 1], (byte)CPKcolorRGB[atomNameIndex[atom], 2], (byte)255);
+        this.drawCylindricalLineVector(end, start, bondMaterial, emptyParentRotationPivot);
+        Transform pivot = emptyParentRotationPivot.transform;
+        pivot.GetChild(pivot.childCount - 1).name = "Bond_" + atom + "_" + otherAtom;
+    }
+
+    List<Vector3> atomPositions()
+    {
+        List<Vector3> positions = new List<Vector3>();
+        for (int i = 0; i < nat; i++)
+        {
+            positions.Add(new Vector3((float)xPos[i], (float)yPos[i], (float)zPos[i]));
+        }
+        return positions;
+    }
+
+    /// <summary>
+    /// The extents of the loaded structure: its atoms and, for a crystal, the corners of its cell.
+    /// </summary>
+    void calcExtents()
+    {
+        List<Vector3> points = atomPositions();
+        if (isCrystal)
+        {
+            Vector3 A = drawlatticeVector3A, B = drawlatticeVector3B, C = drawlatticeVector3C;
+            points.AddRange(new[] { Vector3.zero, A, B, C, A + B, A + C, B + C, A + B + C });
+        }
+        setExtents(points);
+    }
+
+    void setExtents(List<Vector3> points)
+    {
+        if (points.Count == 0)
+        {
+            return;
+        }
+        xMinExtent = points.Min(p => p.x);
+        yMinExtent = points.Min(p => p.y);
+        zMinExtent = points.Min(p => p.z);
+        xMaxExtent = points.Max(p => p.x);
+        yMaxExtent = points.Max(p => p.y);
+        zMaxExtent = points.Max(p => p.z);
+    }
+
+    void readMol(string lines)
+    {
+        throw new NotImplementedException("the issue on MOL and Turbomole coord files");
+    }
+
+    void readTurbomoleCoord(string lines)
+    {
+        throw new NotImplementedException("the issue on MOL and Turbomole coord files");
+    }
+
+    bool ContainsCoordKeyword(string text)
+    {
+        throw new NotImplementedException("the issue on MOL and Turbomole coord files");
+    }
+
+    void readCIF(string lines)
+    {
+        throw new NotImplementedException("the issue on crystal files");
+    }
+
+    void readPOSCAR(string lines)
+    {
+        throw new NotImplementedException("the issue on crystal files");
+    }
+
+    void readEXTXYZ(string lines)
+    {
+        throw new NotImplementedException("the issue on crystal files");
     }
 
     void readCUB(string lines)
@@ -446,6 +550,14 @@ public partial class openButton : MonoBehaviour
         particleMat.mainTexture = defaultPartTexture;
         return particleMat;
     }
+    void SafeDestory(GameObject obj)
+    {
+        if (obj != null)
+        {
+            Destroy(obj);
+        }
+    }
+
     public void drawIsosurface()
     {
         // Every surface and wrapper from an earlier build is removed by name so rebuilding with a
@@ -792,5 +904,37 @@ public partial class openButton : MonoBehaviour
         // be distorted.
         currentBond.transform.parent = parent.transform;
         currentBond.GetComponent<Renderer>().material = mat;
+    }
+
+    /// <summary>
+    /// The axis: "AxisOrigin" at the cell's origin, with the labels a, b and c at the ends of the
+    /// cell vectors.
+    /// </summary>
+    public void drawAxis()
+    {
+        emptyAxisOrigin = new GameObject("AxisOrigin");
+        drawAxisLabel("aAxisText", "a", drawlatticeVector3A);
+        drawAxisLabel("bAxisText", "b", drawlatticeVector3B);
+        drawAxisLabel("cAxisText", "c", drawlatticeVector3C);
+    }
+
+    void drawAxisLabel(string name, string text, Vector3 end)
+    {
+        GameObject textGO = new GameObject(name);
+        TextMesh textMesh = textGO.AddComponent<TextMesh>();
+        textMesh.text = text;
+        textMesh.characterSize = 0.1f;
+        textMesh.fontSize = 50;
+        textMesh.color = Color.black;
+        textGO.transform.position = emptyAxisOrigin.transform.position + end;
+        textGO.transform.parent = emptyAxisOrigin.transform;
+    }
+
+    /// <summary>
+    /// Keeps the axis turned with the model.
+    /// </summary>
+    void alignAxis()
+    {
+        emptyAxisOrigin.transform.rotation = emptyParentRotationPivot.transform.rotation;
     }
 }

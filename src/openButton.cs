@@ -129,6 +129,87 @@ public partial class openButton : MonoBehaviour
     public GameObject spiralDomain, spiralDomain2;
     public GameObject spiralFairydust;
 
+    // Selected objects by name; atom ids are stored as objects.
+    public List<string> selectedObjectsId = new List<string>();
+    public List<object> selectedAtomsId = new List<object>();
+    public List<Vector3> selectedAtomsPosition = new List<Vector3>();
+
+    // The loaded atoms, in parallel lists: id, element index, symbol and position.
+    public List<int> pseudoAtomId = new List<int>();
+    public List<int> pseudoAtomIndex = new List<int>();
+    public List<string> pseudoAtomName = new List<string>();
+    public List<double> pseudoAtomXPos = new List<double>();
+    public List<double> pseudoAtomYPos = new List<double>();
+    public List<double> pseudoAtomZPos = new List<double>();
+
+    // Element data, ordered by atomic number from index 0 (H): symbols, CPK colours (0 to 255) and
+    // covalent radii in Angstrom, kept as strings as drawAtoms parses them.
+    public string[] elementSymbols = {
+        "H", "He", "Li", "Be", "B", "C", "N", "O", "F", "Ne", "Na", "Mg", "Al", "Si", "P", "S", "Cl", "Ar",
+        "K", "Ca", "Sc", "Ti", "V", "Cr", "Mn", "Fe", "Co", "Ni", "Cu", "Zn", "Ga", "Ge", "As", "Se", "Br", "Kr",
+        "Rb", "Sr", "Y", "Zr", "Nb", "Mo", "Tc", "Ru", "Rh", "Pd", "Ag", "Cd", "In", "Sn", "Sb", "Te", "I", "Xe",
+        "Cs", "Ba", "La", "Ce", "Pr", "Nd", "Pm", "Sm", "Eu", "Gd", "Tb", "Dy", "Ho", "Er", "Tm", "Yb", "Lu", "Hf",
+        "Ta", "W", "Re", "Os", "Ir", "Pt", "Au", "Hg", "Tl", "Pb", "Bi", "Po", "At", "Rn", "Fr", "Ra", "Ac", "Th",
+        "Pa", "U", "Np", "Pu", "Am", "Cm", "Bk", "Cf", "Es", "Fm", "Md", "No", "Lr", "Rf", "Db", "Sg", "Bh", "Hs",
+        "Mt", "Ds", "Rg", "Cn", "Nh", "Fl", "Mc", "Lv", "Ts", "Og"
+    };
+    public int[,] CPKcolorRGB = {
+        { 255, 255, 255 }, { 217, 255, 255 }, { 204, 128, 255 }, { 194, 255, 0 }, { 255, 181, 181 }, { 144, 144, 144 },
+        { 48, 80, 248 }, { 255, 13, 13 }, { 144, 224, 80 }, { 179, 227, 245 }, { 171, 92, 242 }, { 138, 255, 0 },
+        { 191, 166, 166 }, { 240, 200, 160 }, { 255, 128, 0 }, { 255, 255, 48 }, { 31, 240, 31 }, { 128, 209, 227 },
+        { 143, 64, 212 }, { 61, 255, 0 }, { 230, 230, 230 }, { 191, 194, 199 }, { 166, 166, 171 }, { 138, 153, 199 },
+        { 156, 122, 199 }, { 224, 102, 51 }, { 240, 144, 160 }, { 80, 208, 80 }, { 200, 128, 51 }, { 125, 128, 176 },
+        { 194, 143, 143 }, { 102, 143, 143 }, { 189, 128, 227 }, { 255, 161, 0 }, { 166, 41, 41 }, { 92, 184, 209 },
+        { 112, 46, 176 }, { 0, 255, 0 }, { 148, 255, 255 }, { 148, 224, 224 }, { 115, 194, 201 }, { 84, 181, 181 },
+        { 59, 158, 158 }, { 36, 143, 143 }, { 10, 125, 140 }, { 0, 105, 133 }, { 192, 192, 192 }, { 255, 217, 143 },
+        { 166, 117, 115 }, { 102, 128, 128 }, { 158, 99, 181 }, { 212, 122, 0 }, { 148, 0, 148 }, { 66, 158, 176 },
+        { 87, 23, 143 }, { 0, 201, 0 }, { 112, 212, 255 }, { 255, 255, 199 }, { 217, 255, 199 }, { 199, 255, 199 },
+        { 163, 255, 199 }, { 143, 255, 199 }, { 97, 255, 199 }, { 69, 255, 199 }, { 48, 255, 199 }, { 31, 255, 199 },
+        { 0, 255, 156 }, { 0, 230, 117 }, { 0, 212, 82 }, { 0, 191, 56 }, { 0, 171, 36 }, { 77, 194, 255 },
+        { 77, 166, 255 }, { 33, 148, 214 }, { 38, 125, 171 }, { 38, 102, 150 }, { 23, 84, 135 }, { 208, 208, 224 },
+        { 255, 209, 35 }, { 184, 184, 208 }, { 166, 84, 77 }, { 87, 89, 97 }, { 158, 79, 181 }, { 171, 92, 0 },
+        { 117, 79, 69 }, { 66, 130, 150 }, { 66, 0, 102 }, { 0, 125, 0 }, { 112, 171, 250 }, { 0, 186, 255 },
+        { 0, 161, 255 }, { 0, 143, 255 }, { 0, 128, 255 }, { 0, 107, 255 }, { 84, 92, 242 }, { 120, 92, 227 },
+        { 138, 79, 227 }, { 161, 54, 212 }, { 179, 31, 212 }, { 179, 31, 186 }, { 179, 13, 166 }, { 189, 13, 135 },
+        { 199, 0, 102 }, { 204, 0, 89 }, { 209, 0, 79 }, { 217, 0, 69 }, { 224, 0, 56 }, { 230, 0, 46 },
+        { 235, 0, 38 }, { 235, 0, 38 }, { 235, 0, 38 }, { 235, 0, 38 }, { 235, 0, 38 }, { 235, 0, 38 },
+        { 235, 0, 38 }, { 235, 0, 38 }, { 235, 0, 38 }, { 235, 0, 38 }
+    };
+    public string[] atomicRadius = {
+        "0.31", "0.28", "1.28", "0.96", "0.84", "0.76", "0.71", "0.66", "0.57", "0.58", "1.66", "1.41", "1.21", "1.11", "1.07", "1.05",
+        "1.02", "1.06", "2.03", "1.76", "1.70", "1.60", "1.53", "1.39", "1.39", "1.32", "1.26", "1.24", "1.32", "1.22", "1.22", "1.20",
+        "1.19", "1.20", "1.20", "1.16", "2.20", "1.95", "1.90", "1.75", "1.64", "1.54", "1.47", "1.46", "1.42", "1.39", "1.45", "1.44",
+        "1.42", "1.39", "1.39", "1.38", "1.39", "1.40", "2.44", "2.15", "2.07", "2.04", "2.03", "2.01", "1.99", "1.98", "1.98", "1.96",
+        "1.94", "1.92", "1.92", "1.89", "1.90", "1.87", "1.87", "1.75", "1.70", "1.62", "1.51", "1.44", "1.41", "1.36", "1.36", "1.32",
+        "1.45", "1.46", "1.48", "1.40", "1.50", "1.50", "2.60", "2.21", "2.15", "2.06", "2.00", "1.96", "1.90", "1.87", "1.80", "1.69",
+        "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60", "1.60",
+        "1.60", "1.60", "1.60", "1.60", "1.60", "1.60"
+    };
+
+    public float rotSpeed = 100f;
+    public float rotSpeedMobile = 10f;
+    // The field of view's bounds: minimum, then maximum.
+    public float[] ZoomBounds = { 10f, 85f };
+
+    public float isoValue = 0.02f;
+    public float isoValuePos = 0.02f;
+    public float isoValueNeg = 0.02f;
+    public Color32 color3IsoPos = new Color32(255, 0, 0, 255);
+    public Color32 color3IsoNeg = new Color32(0, 0, 255, 255);
+    public Color32 color3IsoPosPart = new Color32(255, 0, 0, 255);
+    public Color32 color3IsoNegPart = new Color32(0, 0, 255, 255);
+    public int iMovie;
+
+    // The point-grid file read by isosurface(), and the points kept for drawing.
+    List<float> xCoordIsosurface = new List<float>();
+    List<float> yCoordIsosurface = new List<float>();
+    List<float> zCoordIsosurface = new List<float>();
+    List<float> fValueIsosurface = new List<float>();
+    List<float> xCoordDrawIso = new List<float>();
+    List<float> yCoordDrawIso = new List<float>();
+    List<float> zCoordDrawIso = new List<float>();
+    List<float> fValueDrawIso = new List<float>();
+
     public void Start()
     {
         // Android users get a one-time dialog at startup explaining the folder-based file
