@@ -42,6 +42,15 @@ public abstract class ViewerTest : IDisposable
     protected static string[] Names(string prefix) =>
         UnityEngine.Object.FindObjectsOfType<GameObject>().Select(g => g.name).Where(n => n.StartsWith(prefix)).OrderBy(n => n).ToArray();
 
+    // Clicks where the object's centre shows on the screen.
+    protected static string Click(string name)
+    {
+        Transform cam = Cam.transform;
+        Vector3 p = Quaternion.Inverse(cam.rotation) * (Find(name).transform.position - cam.position);
+        float tan = MathF.Tan(Cam.fieldOfView * Mathf.Deg2Rad / 2f) * p.z;
+        return Host.Run($"click {(p.x / (tan * 1280f / 720f) + 1f) * 640f} {(p.y / tan + 1f) * 360f}");
+    }
+
     protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f) =>
         Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 

@@ -190,10 +190,11 @@ namespace UnityEngine
     public class YieldInstruction { }
     public class WaitForEndOfFrame : YieldInstruction { }
 
+    // Counted in the stand-in's fixed frame steps: it resumes in the first frame that ends the time.
     public class WaitForSecondsRealtime : YieldInstruction
     {
-        internal readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
+        internal readonly int untilFrame;
+        public WaitForSecondsRealtime(float time) { untilFrame = EngineLoop.frameCount + (int)Math.Ceiling(time / Time.fixedStep - 1e-3); }
     }
 
     public class Coroutine
@@ -227,8 +228,7 @@ namespace UnityEngine
         {
             frameCount++;
             Time.deltaTime = Time.fixedStep;
-            Time.time += Time.fixedStep;
-            Time.realtimeSinceStartup += Time.fixedStep;
+            Time.time = Time.realtimeSinceStartup = frameCount * Time.fixedStep;
             MonoBehaviour[] behaviours = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (MonoBehaviour b in behaviours.Where(b => !b.started && b.enabled))
             {
@@ -236,7 +236,7 @@ namespace UnityEngine
                 Call(b, "Start");
             }
             foreach (MonoBehaviour b in behaviours.Where(b => b != null && b.enabled)) Call(b, "Update");
-            Resume(c => c.routine.Current is WaitForSecondsRealtime w ? Time.realtimeSinceStartup >= w.until
+            Resume(c => c.routine.Current is WaitForSecondsRealtime w ? frameCount >= w.untilFrame
                 : !(c.routine.Current is WaitForEndOfFrame) && c.yieldedInFrame < frameCount);
             Resume(c => c.routine.Current is WaitForEndOfFrame);
         }
