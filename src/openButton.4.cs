@@ -275,19 +275,62 @@ public partial class openButton : MonoBehaviour
         zMaxExtent = points.Max(p => p.z);
     }
 
+    /// <summary>
+    /// Reads an MDL molfile (V2000): three header lines, the counts line with the atom count in its
+    /// first three columns, then one atom a line, x, y and z in Angstrom and the element symbol.
+    /// The bond block is not read, since the viewer draws its own bonds. The atoms are then shown
+    /// as readXYZ shows an XYZ file.
+    /// </summary>
     void readMol(string lines)
     {
-        throw new NotImplementedException("the issue on MOL and Turbomole coord files");
+        string[] fileLines = lines.Replace("\r", "").Split('\n');
+        int atomCount = int.Parse(fileLines[3].Substring(0, Math.Min(3, fileLines[3].Length)));
+        List<string> atomLines = new List<string>();
+        for (int i = 4; i < 4 + atomCount; i++)
+        {
+            string[] parts = fileLines[i].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            atomLines.Add(parts[3] + " " + parts[0] + " " + parts[1] + " " + parts[2]);
+        }
+        readXYZ(xyzText(atomLines));
     }
 
+    /// <summary>
+    /// Reads the $coord block of a Turbomole file, up to the next line that starts with "$": one
+    /// atom a line, x, y and z in Bohr and the element symbol in lower case. Coordinates become
+    /// Angstrom and symbols those of elementSymbols before readXYZ shows the atoms.
+    /// </summary>
     void readTurbomoleCoord(string lines)
     {
-        throw new NotImplementedException("the issue on MOL and Turbomole coord files");
+        List<string> atomLines = new List<string>();
+        bool isCoordBlock = false;
+        foreach (string line in lines.Split('\n'))
+        {
+            string trimmedLine = line.Trim();
+            if (trimmedLine.StartsWith("$"))
+            {
+                isCoordBlock = trimmedLine.StartsWith("$coord");
+            }
+            else if (isCoordBlock && trimmedLine.Length > 0)
+            {
+                string[] parts = trimmedLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                string symbol = elementSymbols.FirstOrDefault(e => e.Equals(parts[3], StringComparison.OrdinalIgnoreCase)) ?? parts[3];
+                atomLines.Add(symbol + " " + double.Parse(parts[0]) * 0.529177 + " " + double.Parse(parts[1]) * 0.529177 + " " + double.Parse(parts[2]) * 0.529177);
+            }
+        }
+        readXYZ(xyzText(atomLines));
     }
 
     bool ContainsCoordKeyword(string text)
     {
-        throw new NotImplementedException("the issue on MOL and Turbomole coord files");
+        return text.Contains("$coord");
+    }
+
+    /// <summary>
+    /// The text of an XYZ file holding these atom lines ("symbol x y z"), for readXYZ.
+    /// </summary>
+    string xyzText(List<string> atomLines)
+    {
+        return atomLines.Count + "\n\n" + string.Join("\n", atomLines);
     }
 
     void readCIF(string lines)
