@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -333,19 +335,243 @@ public partial class openButton : MonoBehaviour
         return atomLines.Count + "\n\n" + string.Join("\n", atomLines);
     }
 
+    /// <summary>
+    /// Reads a CIF: the cell (_cell_length_a, b, c and _cell_angle_alpha, beta, gamma, whose values
+    /// may carry an uncertainty in brackets), the space group, the atom_site loop and the symmetry
+    /// operations. Every operation is applied to every atom by putting the atom's fractional
+    /// coordinates into the operation's text and evaluating it with eval(); the results are
+    /// wrapped into [0, 1) and positions that coincide are kept once.
+    /// </summary>
     void readCIF(string lines)
     {
-        throw new NotImplementedException("the issue on crystal files");
+        alpha = beta = gamma = 90.0;
+        List<string> symmetryOperations = new List<string>();
+        List<string> atomElements = new List<string>();
+        List<double[]> atomFractions = new List<double[]>();
+        List<string> loopHeaders = null;
+        List<string> loopValues = new List<string>();
+        string pendingTag = null;
+        bool isTextField = false;
+        // A closing "loop_" ends the last loop of the file.
+        foreach (string fileLine in (lines + "\nloop_").Split('\n'))
+        {
+            string line = fileLine.Trim();
+            if (fileLine.StartsWith(";"))
+            {
+                isTextField = !isTextField;
+                continue;
+            }
+            if (isTextField || line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            List<string> tokens = Regex.Matches(line, "'[^']*'|\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('\'', '"')).ToList();
+            bool isTag = line.StartsWith("_");
+            if (loopHeaders != null && (isTag && loopValues.Count > 0 || line.StartsWith("loop_") || line.StartsWith("data_")))
+            {
+                readCIFLoop(loopHeaders, loopValues, symmetryOperations, atomElements, atomFractions);
+                loopHeaders = null;
+            }
+            if (line.StartsWith("loop_"))
+            {
+                loopHeaders = new List<string>();
+                loopValues.Clear();
+            }
+            else if (loopHeaders != null)
+            {
+                if (isTag) loopHeaders.Add(tokens[0].ToLower()); else loopValues.AddRange(tokens);
+            }
+            else if (isTag && tokens.Count == 1)
+            {
+                pendingTag = tokens[0].ToLower();
+            }
+            else
+            {
+                readCIFItem(isTag ? tokens[0].ToLower() : pendingTag, isTag ? tokens[1] : tokens[0]);
+                pendingTag = null;
+            }
+        }
+
+        double cosAlpha = Math.Cos(alpha * Math.PI / 180.0), cosBeta = Math.Cos(beta * Math.PI / 180.0);
+        double cosGamma = Math.Cos(gamma * Math.PI / 180.0), sinGamma = Math.Sin(gamma * Math.PI / 180.0);
+        double cy = (cosAlpha - cosBeta * cosGamma) / sinGamma;
+        // The standard setting: A along x, B in the xy plane.
+        latticeVectorA = new[] { lat_a, 0.0, 0.0 };
+        latticeVectorB = new[] { lat_b * cosGamma, lat_b * sinGamma, 0.0 };
+        latticeVectorC = new[] { lat_c * cosBeta, lat_c * cy, lat_c * Math.Sqrt(1.0 - cosBeta * cosBeta - cy * cy) };
+
+        if (symmetryOperations.Count == 0)
+        {
+            symmetryOperations.Add("x,y,z");
+        }
+        symXPos = new double[atomFractions.Count, symmetryOperations.Count];
+        symYPos = new double[atomFractions.Count, symmetryOperations.Count];
+        symZPos = new double[atomFractions.Count, symmetryOperations.Count];
+        List<double[]> keptFractions = new List<double[]>();
+        List<string> atomLines = new List<string>();
+        for (int i = 0; i < atomFractions.Count; i++)
+        {
+            for (int k = 0; k < symmetryOperations.Count; k++)
+            {
+                string[] operation = symmetryOperations[k].ToLower().Split(',');
+                symXPos[i, k] = wrapFraction(eval(applySymmetry(operation[0], atomFractions[i])));
+                symYPos[i, k] = wrapFraction(eval(applySymmetry(operation[1], atomFractions[i])));
+                symZPos[i, k] = wrapFraction(eval(applySymmetry(operation[2], atomFractions[i])));
+                double[] fraction = { symXPos[i, k], symYPos[i, k], symZPos[i, k] };
+                // Positions one cell apart are the same site.
+                if (!keptFractions.Any(kept => Enumerable.Range(0, 3).All(c => Math.Abs(kept[c] - fraction[c] - Math.Round(kept[c] - fraction[c])) < 1e-3)))
+                {
+                    keptFractions.Add(fraction);
+                    atomLines.Add(cartesianAtomLine(atomElements[i], fraction));
+                }
+            }
+        }
+        drawCrystal(atomLines);
     }
 
+    void readCIFItem(string tag, string value)
+    {
+        switch (tag)
+        {
+            case "_cell_length_a": lat_a_string = value; lat_a = cifNumber(value); break;
+            case "_cell_length_b": lat_b_string = value; lat_b = cifNumber(value); break;
+            case "_cell_length_c": lat_c_string = value; lat_c = cifNumber(value); break;
+            case "_cell_angle_alpha": lat_alpha_string = value; alpha = cifNumber(value); break;
+            case "_cell_angle_beta": lat_beta_string = value; beta = cifNumber(value); break;
+            case "_cell_angle_gamma": lat_gamma_string = value; gamma = cifNumber(value); break;
+            case "_symmetry_space_group_name_h-m":
+            case "_space_group_name_h-m_alt": spaceGroup = value; break;
+            case "_symmetry_int_tables_number":
+            case "_space_group_it_number": spaceGroupNoString = value; break;
+        }
+    }
+
+    /// <summary>
+    /// Takes the symmetry operations, and the atoms of the atom_site loop in whatever column order
+    /// it names them; an atom's element is its type symbol, or its label's leading letters.
+    /// </summary>
+    void readCIFLoop(List<string> headers, List<string> values, List<string> symmetryOperations, List<string> atomElements, List<double[]> atomFractions)
+    {
+        int operationColumn = headers.FindIndex(h => h == "_symmetry_equiv_pos_as_xyz" || h == "_space_group_symop_operation_xyz");
+        bool isAtomSiteLoop = headers.Contains("_atom_site_fract_x");
+        if (isAtomSiteLoop)
+        {
+            indexAtom = headers.IndexOf("_atom_site_label");
+            indexAtomX = headers.IndexOf("_atom_site_fract_x");
+            indexAtomY = headers.IndexOf("_atom_site_fract_y");
+            indexAtomZ = headers.IndexOf("_atom_site_fract_z");
+        }
+        int typeColumn = headers.IndexOf("_atom_site_type_symbol");
+        for (int row = 0; row + headers.Count <= values.Count; row += headers.Count)
+        {
+            if (operationColumn >= 0)
+            {
+                symmetryOperations.Add(values[row + operationColumn]);
+            }
+            if (isAtomSiteLoop)
+            {
+                string letters = new string(values[row + (typeColumn >= 0 ? typeColumn : indexAtom)].TakeWhile(char.IsLetter).ToArray());
+                string twoLetters = letters.Length >= 2 ? char.ToUpper(letters[0]) + letters.Substring(1, 1).ToLower() : "";
+                atomElements.Add(elementSymbols.Contains(twoLetters) ? twoLetters : letters.Substring(0, 1).ToUpper());
+                atomFractions.Add(new[] { cifNumber(values[row + indexAtomX]), cifNumber(values[row + indexAtomY]), cifNumber(values[row + indexAtomZ]) });
+            }
+        }
+    }
+
+    // A CIF number, without the uncertainty in brackets: 5.431(2) gives 5.431.
+    static double cifNumber(string value)
+    {
+        return double.Parse(value.Split('(')[0], CultureInfo.InvariantCulture);
+    }
+
+    // The operation's text with the fractional coordinates put in for x, y and z.
+    static string applySymmetry(string operation, double[] fraction)
+    {
+        return Regex.Replace(operation, "[xyz]", m => "(" + fraction[m.Value[0] - 'x'].ToString("0.##########", CultureInfo.InvariantCulture) + ")");
+    }
+
+    static double wrapFraction(double value)
+    {
+        value = Math.Round(value, 6);
+        return value - Math.Floor(value);
+    }
+
+    /// <summary>
+    /// Reads a POSCAR or CONTCAR: a comment line, the scale factor, three lattice vector lines, the
+    /// element symbols (left out by old files, whose comment line names them), their counts, an
+    /// optional "Selective dynamics" line, then Direct (fractional) or Cartesian positions.
+    /// </summary>
     void readPOSCAR(string lines)
     {
-        throw new NotImplementedException("the issue on crystal files");
+        string[][] fileLines = lines.Split('\n').Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+        double scale = double.Parse(fileLines[1][0]);
+        latticeVectorA = fileLines[2].Take(3).Select(v => double.Parse(v) * scale).ToArray();
+        latticeVectorB = fileLines[3].Take(3).Select(v => double.Parse(v) * scale).ToArray();
+        latticeVectorC = fileLines[4].Take(3).Select(v => double.Parse(v) * scale).ToArray();
+        int line = 5;
+        string[] symbols = fileLines[0];
+        if (!int.TryParse(fileLines[line][0], out _))
+        {
+            symbols = fileLines[line++];
+        }
+        int[] counts = fileLines[line++].Select(int.Parse).ToArray();
+        if (fileLines[line][0].StartsWith("S", StringComparison.OrdinalIgnoreCase))
+        {
+            line++;
+        }
+        bool isCartesian = "CcKk".Contains(fileLines[line++][0][0]);
+        List<string> atomLines = new List<string>();
+        for (int element = 0; element < counts.Length; element++)
+        {
+            for (int n = 0; n < counts[element]; n++, line++)
+            {
+                double[] position = fileLines[line].Take(3).Select(double.Parse).ToArray();
+                atomLines.Add(isCartesian ? symbols[element] + " " + position[0] * scale + " " + position[1] * scale + " " + position[2] * scale
+                                          : cartesianAtomLine(symbols[element], position));
+            }
+        }
+        drawCrystal(atomLines);
     }
 
+    /// <summary>
+    /// Reads an extended XYZ file: the atom count, a comment line holding
+    /// Lattice="ax ay az bx by bz cx cy cz", then one atom a line: symbol, x, y and z in Angstrom.
+    /// </summary>
     void readEXTXYZ(string lines)
     {
-        throw new NotImplementedException("the issue on crystal files");
+        string[] fileLines = lines.Split('\n');
+        double[] lattice = Regex.Match(fileLines[1], "Lattice\\s*=\\s*\"([^\"]*)\"", RegexOptions.IgnoreCase).Groups[1].Value
+            .Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(double.Parse).ToArray();
+        latticeVectorA = lattice.Take(3).ToArray();
+        latticeVectorB = lattice.Skip(3).Take(3).ToArray();
+        latticeVectorC = lattice.Skip(6).Take(3).ToArray();
+        List<string> atomLines = fileLines.Skip(2).Take(int.Parse(fileLines[0].Trim()))
+            .Select(l => string.Join(" ", l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Take(4))).ToList();
+        drawCrystal(atomLines);
+    }
+
+    // An atom line in Cartesian Angstrom from fractional coordinates of the cell.
+    string cartesianAtomLine(string symbol, double[] fraction)
+    {
+        return symbol + " " + (fraction[0] * latticeVectorA[0] + fraction[1] * latticeVectorB[0] + fraction[2] * latticeVectorC[0])
+            + " " + (fraction[0] * latticeVectorA[1] + fraction[1] * latticeVectorB[1] + fraction[2] * latticeVectorC[1])
+            + " " + (fraction[0] * latticeVectorA[2] + fraction[1] * latticeVectorB[2] + fraction[2] * latticeVectorC[2]);
+    }
+
+    /// <summary>
+    /// Shows a crystal: its atoms as readXYZ shows an XYZ file, then the cell spanned by
+    /// latticeVectorA, B and C with its axis. drawUnitCell moves the parent it is handed to the
+    /// cell's centre, so the cell gets a parent of its own under the pivot that holds the atoms.
+    /// </summary>
+    void drawCrystal(List<string> atomLines)
+    {
+        readXYZ(xyzText(atomLines));
+        drawlatticeVector3A = new Vector3((float)latticeVectorA[0], (float)latticeVectorA[1], (float)latticeVectorA[2]);
+        drawlatticeVector3B = new Vector3((float)latticeVectorB[0], (float)latticeVectorB[1], (float)latticeVectorB[2]);
+        drawlatticeVector3C = new Vector3((float)latticeVectorC[0], (float)latticeVectorC[1], (float)latticeVectorC[2]);
+        GameObject unitCellParent = new GameObject("UnitCell_Parent");
+        unitCellParent.transform.parent = emptyParentRotationPivot.transform;
+        drawUnitCell(drawlatticeVector3A, drawlatticeVector3B, drawlatticeVector3C, unitCellParent);
     }
 
     void readCUB(string lines)

@@ -653,6 +653,7 @@ public partial class openButton : MonoBehaviour
             //Extended XYZ
             if (s.IndexOf("Lattice=", StringComparison.OrdinalIgnoreCase) >= 0)
             {
+                UnityEngine.Object.Destroy(GameObject.Find("AxisOrigin"));
                 readEXTXYZ(s);
                 latticePlaneIndex = 0;
                 vectorArrowIndex = 0;
@@ -663,7 +664,6 @@ public partial class openButton : MonoBehaviour
                 selectedObjectsId.Clear();
                 selectedAtomsId.Clear();
                 selectedAtomsPosition.Clear();
-                UnityEngine.Object.Destroy(GameObject.Find("AxisOrigin"));
                 isDraw3DMolButtonClicked = false;
                 textLabelsAtoms.Clear();
 
