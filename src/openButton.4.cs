@@ -927,9 +927,7 @@ public partial class openButton : MonoBehaviour
                 MeshRenderer currentRenderer = surfacePos.AddComponent<MeshRenderer>();
 
 
-                // This wrapper name differs from the one searched for above, so the mesh wrapper
-                // is not matched by that cleanup step.
-                GameObject isosurface_object_posWrapper = new GameObject("isofsurfacePos_Parent");
+                GameObject isosurface_object_posWrapper = new GameObject("isosurfacePos_Parent");
                 isosurface_object_posWrapper.transform.position = emptyParentRotationPivot.transform.position;
                 surfacePos.transform.parent = isosurface_object_posWrapper.transform;
                 isosurface_object_posWrapper.transform.rotation = emptyParentRotationPivot.transform.rotation;

@@ -421,12 +421,12 @@ public partial class openButton : MonoBehaviour
         gridSize.x = 40;
         gridSize.y = 40;
         gridSize.z = 40;
-        // The grid holds 40*40*40 = 64000 points, and densValPos is sized to match.
+        // The grid holds 40*40*40 = 64000 points, and densVal is sized to match.
         totalSizeGrid = gridSize.x * gridSize.y * gridSize.z;
 
         dx = new Unity.Mathematics.float3(0.24077554f, 0.25929675f, 0.13494013f);
 
-        densValPos = new float[totalSizeGrid];
+        densVal = new float[totalSizeGrid];
 
         oriXInv = new Vector3(-4.825279f, -5.1516995f, -2.6459615f);
 
@@ -500,6 +500,7 @@ public partial class openButton : MonoBehaviour
         }
         UnityEngine.Debug.Log("sdsdsdsdsdsds");
 
+        mcb = new MarchingCubesBurst(densVal, gridSize, oriXInv, dx, dy, dz);
         mcb.computeIsoSurface(isoValue);
         UnityEngine.Debug.Log("sdsdsdsdsdsds");
         Vector3[] vert = mcb.getVertices();
