@@ -18,7 +18,7 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public class PostProcessProfile
     {
-        public readonly List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
+        readonly List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
 
         public T AddSettings<T>() where T : PostProcessEffectSettings, new()
         {

@@ -13,19 +13,15 @@ namespace SimpleFileBrowser
 
         public class Filter
         {
-            public readonly string name;
-            public readonly string[] extensions;
-            public Filter(string name, params string[] extensions) { this.name = name; this.extensions = extensions; }
+            public Filter(string name, params string[] extensions) { }
         }
 
         public static bool SingleClickMode;
-        public static Filter[] filters = new Filter[0];
-        public static string defaultFilter;
-        public static string[] excludedExtensions = new string[0];
 
-        public static void SetFilters(bool showAllFilesFilter, params Filter[] newFilters) => filters = newFilters;
-        public static void SetDefaultFilter(string defaultFilterExtension) => defaultFilter = defaultFilterExtension;
-        public static void SetExcludedExtensions(params string[] newExcludedExtensions) => excludedExtensions = newExcludedExtensions;
+        // The dialog lists no files to pick from, so filters change nothing.
+        public static void SetFilters(bool showAllFilesFilter, params Filter[] filters) { }
+        public static void SetDefaultFilter(string defaultFilter) { }
+        public static void SetExcludedExtensions(params string[] excludedExtensions) { }
 
         public static bool ShowLoadDialog(OnSuccess onSuccess, OnCancel onCancel, PickMode pickMode, bool allowMultiSelection,
             string initialPath, string initialFilename, string title, string loadButtonText)

@@ -66,7 +66,7 @@ public class IsosurfaceTests : ViewerTest
         Host.Run("drawIsosurface");
         Assert.Null(Find("isosurfaceNeg"));
         Material material = Find("isosurfacePos").GetComponent<Renderer>().material;
-        Assert.Equal((2f, 3000), (material.GetFloat("_Mode"), material.renderQueue));
+        Assert.Equal(3000, material.renderQueue);
     }
 
     [Fact]

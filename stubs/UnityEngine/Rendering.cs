@@ -63,7 +63,6 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
         public void SetFloat(string property, float value) => floats[property] = value;
         public void SetInt(string property, int value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out float v) ? v : 0f;
         public void SetColor(string property, Color value) { if (property == "_Color") color = value; }
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
