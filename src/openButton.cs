@@ -500,7 +500,7 @@ public partial class openButton : MonoBehaviour
         }
         UnityEngine.Debug.Log("sdsdsdsdsdsds");
 
-        mcb = new MarchingCubesBurst(densVal, gridSize, oriXInv, dx, dy, dz);
+        mcb = new MarchingCubesBurst(densVal, gridSize, oriXInv, new Unity.Mathematics.float3(dx.x, 0, 0), new Unity.Mathematics.float3(0, dx.y, 0), new Unity.Mathematics.float3(0, 0, dx.z));
         mcb.computeIsoSurface(isoValue);
         UnityEngine.Debug.Log("sdsdsdsdsdsds");
         Vector3[] vert = mcb.getVertices();

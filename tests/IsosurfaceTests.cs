@@ -103,8 +103,19 @@ public class IsosurfaceTests : ViewerTest
         {
             Assert.Equal("", Host.Run("isosurface"));
             Mesh mesh = MeshOf("testDX");
-            Assert.NotEmpty(mesh.vertices);
-            Assert.Equal(0, mesh.triangles.Length % 3);
+            Assert.NotEmpty(mesh.triangles);
+            // The grid's steps differ per axis, so exp(-r^2/50) = isoValue / Bohr, r in grid steps,
+            // is an ellipsoid around the grid's centre, mirrored in x as every vertex is.
+            Vector3 step = new Vector3(0.24077554f, 0.25929675f, 0.13494013f);
+            Vector3 centre = new Vector3(-4.825279f, -5.1516995f, -2.6459615f) + 19.5f * step;
+            centre.x = -centre.x;
+            float r = MathF.Sqrt(-50 * MathF.Log(viewer.isoValue / Bohr));
+            Assert.All(mesh.vertices, v =>
+            {
+                Vector3 d = v - centre;
+                float x = d.x / step.x, y = d.y / step.y, z = d.z / step.z;
+                Assert.InRange(MathF.Sqrt(x * x + y * y + z * z) / r, 0.97f, 1.03f);
+            });
         }
         finally
         {
