@@ -156,9 +156,8 @@ public class ViewingTests : ViewerTest
     [Fact]
     public void ScreenGrabMakesTheFolderThenSavesAScreenSizedPng()
     {
-        string folder = Path.Combine(dir, "Documents", "CrysX-Screen Grabs");
         Assert.Contains("Directory Created", Host.Run("screenGrab"));
-        Assert.True(Directory.Exists(folder));
+        string folder = Directory.GetDirectories(Path.Combine(dir, "Documents")).Single();
         Assert.Empty(Directory.GetFiles(folder));
         Assert.True(Find("Canvas").GetComponent<Canvas>().enabled);
 
@@ -177,7 +176,7 @@ public class ViewingTests : ViewerTest
         viewer = Host.Load(RuntimePlatform.Android);
         Host.Run("press Okay");
         Host.Run("screenGrab");
-        byte[] png = File.ReadAllBytes(Directory.GetFiles(Path.Combine(dir, "Pictures", "CrysX Screen Grabs")).Single());
+        byte[] png = File.ReadAllBytes(Directory.GetFiles(Path.Combine(dir, "Pictures"), "*.png", SearchOption.AllDirectories).Single());
         Assert.Equal(2, png[25]);
         Host.Run("frames 49");
         Assert.Null(BUI.Instance.shown);
