@@ -213,11 +213,12 @@ public partial class openButton : MonoBehaviour
     {
         List<Vector3> positions = atomPositions();
         setExtents(positions);
+        float[] radii = Enumerable.Range(0, nat).Select(i => float.Parse(atomicRadius[atomNameIndex[i]])).ToArray();
         for (int i = 0; i < nat; i++)
         {
             for (int j = i + 1; j < nat; j++)
             {
-                float bondLimit = 1.2f * (float.Parse(atomicRadius[atomNameIndex[i]]) + float.Parse(atomicRadius[atomNameIndex[j]]));
+                float bondLimit = 1.2f * (radii[i] + radii[j]);
                 if (Vector3.Distance(positions[i], positions[j]) < bondLimit)
                 {
                     Vector3 midpoint = (positions[i] + positions[j]) / 2f;
