@@ -14,8 +14,8 @@ public partial class openButton : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // On Android this branch runs HandleTouch, and the next check also passes there, so
-        // HandleTouch runs a second time in the same frame.
+        // On Android this branch runs HandleTouch; the next check is its else, so HandleTouch
+        // runs once a frame.
         if (Input.touchSupported && Application.platform == RuntimePlatform.Android)
         {
             HandleTouch();
@@ -33,7 +33,7 @@ public partial class openButton : MonoBehaviour
         }
         
         // WebGL always takes the mouse path below, even on touch devices.
-        if (Input.touchSupported && (Application.platform != RuntimePlatform.WebGLPlayer))
+        else if (Input.touchSupported && (Application.platform != RuntimePlatform.WebGLPlayer))
         {
             //Rotate pivot object on which all other gameObject molecule models are children of
             if (!IsPointerOverUIObject())
@@ -675,14 +675,14 @@ public partial class openButton : MonoBehaviour
             {
                 SecondPoint = Input.GetTouch(0).position;
 
-                // The angle is measured from where the touch began, not from the previous frame.
-                // Each frame of a drag therefore adds the whole offset so far. For example, a 10
-                // px offset held for three frames rotates by three times the angle for 10 px.
+                // The angle is measured from the finger's previous position, so each frame of a
+                // drag adds only what the finger moved since the last one.
                 xAngle = (SecondPoint.x - FirstPoint.x) * rotSpeedMobile * Mathf.Deg2Rad;
                 yAngle = (SecondPoint.y - FirstPoint.y) * rotSpeedMobile * Mathf.Deg2Rad;
 
                 emptyParentRotationPivot.transform.Rotate(Vector3.up, -xAngle);
                 emptyParentRotationPivot.transform.Rotate(Vector3.right, yAngle);
+                FirstPoint = SecondPoint;
             }
 
         }

@@ -174,10 +174,10 @@ public partial class openButton : MonoBehaviour
                 Destroy(rt);
 
                 byte[] bytes = screenShot.EncodeToPNG();
+                Destroy(screenShot);
 
-                // On desktop the image is only written when the folder already exists. On the
-                // first run the folder is created and the canvas restored, but no file is written,
-                // so the user has to grab again.
+                // On desktop the folder is created on the first grab, and the image is written on
+                // every grab, the first included.
                 if (!System.IO.Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs"))
 
                 {
@@ -188,7 +188,6 @@ public partial class openButton : MonoBehaviour
                     Canvas myComp = myCanvas.GetComponent<Canvas>();
                     myComp.enabled = true;
                 }
-                else
                 {
                     // The timestamp has one-second resolution, so two grabs within the same second
                     // get the same name and the second overwrites the first.
@@ -244,6 +243,7 @@ public partial class openButton : MonoBehaviour
                 Destroy(rt);
 
                 byte[] bytes = screenShot.EncodeToPNG();
+                Destroy(screenShot);
 
                 if (!System.IO.Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs"))
 
@@ -255,7 +255,6 @@ public partial class openButton : MonoBehaviour
                     Canvas myComp = myCanvas.GetComponent<Canvas>();
                     myComp.enabled = true;
                 }
-                else
                 {
                     string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
 
@@ -304,6 +303,7 @@ public partial class openButton : MonoBehaviour
                 Destroy(rt);
 
                 byte[] bytes = screenShot.EncodeToPNG();
+                Destroy(screenShot);
 
                 if (!System.IO.Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs"))
 
@@ -315,7 +315,6 @@ public partial class openButton : MonoBehaviour
                     Canvas myComp = myCanvas.GetComponent<Canvas>();
                     myComp.enabled = true;
                 }
-                else
                 {
                     string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
 
@@ -344,9 +343,11 @@ public partial class openButton : MonoBehaviour
                 StartCoroutine(waitForDialogBox("Camera Roll/CrysX Screen Grabs/" + name));
             }
         }
-        catch (IOException ioExp)
+        catch (Exception ioExp) when (ioExp is IOException || ioExp is UnauthorizedAccessException)
         {
             Console.WriteLine(ioExp.Message);
+            myComp1.enabled = true;
+            m_MyText.text += "\nScreenshot not saved: " + ioExp.Message;
         }
     }
 
@@ -392,6 +393,7 @@ public partial class openButton : MonoBehaviour
         Destroy(rt);
 
         byte[] bytes = screenShot.EncodeToPNG();
+        Destroy(screenShot);
 
         // The last argument is the optional completion callback, passed here as null. The file
         // name shown to the user is built before the save finishes and does not confirm that the

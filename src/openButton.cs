@@ -325,15 +325,14 @@ public partial class openButton : MonoBehaviour
             RenderTexture.active = null;
             Destroy(rt);
             var bytes = screenShot.EncodeToPNG();
-            // On the first run this only creates the output folder and writes no image, so that
-            // frame's PNG is skipped. iMovie still advances afterward.
+            Destroy(screenShot);
+            // The first run also creates the output folder; every frame's PNG is written.
             if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/ZnTPP_Dimer_sideview"))
             {
                 Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/ZnTPP_Dimer_sideview");
                 m_MyText.text += "\nDirectory Created: TPP_Dimer_sideview";
                 GameObject.Find("Canvas").GetComponent<Canvas>().enabled = true;
             }
-            else
             {
                 File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/ZnTPP_Dimer_sideview/td_" + i + ".png", bytes);
                 GameObject.Find("Canvas").GetComponent<Canvas>().enabled = true;
@@ -386,14 +385,14 @@ public partial class openButton : MonoBehaviour
         RenderTexture.active = null;
         Destroy(rt);
         var bytes = screenShot.EncodeToPNG();
-        // As in movie(), the call that creates the folder saves no image for that frame.
+        Destroy(screenShot);
+        // As in movie(), the call that creates the folder also saves that frame's image.
         if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/TPP_density_sideview"))
         {
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/TPP_density_sideview");
             m_MyText.text += "\nDirectory Created: TPP_density_sideview";
             GameObject.Find("Canvas").GetComponent<Canvas>().enabled = true;
         }
-        else
         {
             File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/TPP_density_sideview/td_" + i + ".png", bytes);
             GameObject.Find("Canvas").GetComponent<Canvas>().enabled = true;
@@ -412,6 +411,14 @@ public partial class openButton : MonoBehaviour
         UnityEngine.Object.Destroy(GameObject.Find("AxisOrigin"));
         isDraw3DMolButtonClicked = false;
         textLabelsAtoms.Clear();
+        xCoordIsosurface.Clear();
+        yCoordIsosurface.Clear();
+        zCoordIsosurface.Clear();
+        fValueIsosurface.Clear();
+        xCoordDrawIso.Clear();
+        yCoordDrawIso.Clear();
+        zCoordDrawIso.Clear();
+        fValueDrawIso.Clear();
 
         // Destroying and recreating the pivot removes every object parented to it from the
         // previous load, so only the new surface hangs from the fresh pivot.
@@ -479,7 +486,6 @@ public partial class openButton : MonoBehaviour
                 fValueDrawIso.Add(fValueIsosurface[i]);
             }
         }
-        nFilterCoordsIso = nFilterCoordsIso + 1;
         UnityEngine.Debug.Log("Particles to be drawn " + nFilterCoordsIso);
 
         int count = 0;

@@ -91,31 +91,35 @@ public class IsosurfaceTests : ViewerTest
     {
         bool madeFolder = !Directory.Exists("/Users/admin");
         Directory.CreateDirectory("/Users/admin");
-        StringBuilder grid = new StringBuilder(string.Concat(Enumerable.Repeat("header\n", 8)));
-        for (int i = 0; i < 64000; i++)
-        {
-            int x = i / 1600, y = i / 40 % 40, z = i % 40;
-            double r2 = (x - 19.5) * (x - 19.5) + (y - 19.5) * (y - 19.5) + (z - 19.5) * (z - 19.5);
-            grid.Append($"{x} {y} {z} {Math.Exp(-r2 / 50):0.######}\n");
-        }
-        File.WriteAllText("/Users/admin/td4.xyz", grid.ToString());
         try
         {
-            Assert.Equal("", Host.Run("isosurface"));
-            Mesh mesh = MeshOf("testDX");
-            Assert.NotEmpty(mesh.triangles);
-            // The grid's steps differ per axis, so exp(-r^2/50) = isoValue / Bohr, r in grid steps,
-            // is an ellipsoid around the grid's centre, mirrored in x as every vertex is.
-            Vector3 step = new Vector3(0.24077554f, 0.25929675f, 0.13494013f);
-            Vector3 centre = new Vector3(-4.825279f, -5.1516995f, -2.6459615f) + 19.5f * step;
-            centre.x = -centre.x;
-            float r = MathF.Sqrt(-50 * MathF.Log(viewer.isoValue / Bohr));
-            Assert.All(mesh.vertices, v =>
+            // A second call reads the file as it is then, not the values of the first.
+            foreach (int width in new[] { 50, 30 })
             {
-                Vector3 d = v - centre;
-                float x = d.x / step.x, y = d.y / step.y, z = d.z / step.z;
-                Assert.InRange(MathF.Sqrt(x * x + y * y + z * z) / r, 0.97f, 1.03f);
-            });
+                StringBuilder grid = new StringBuilder(string.Concat(Enumerable.Repeat("header\n", 8)));
+                for (int i = 0; i < 64000; i++)
+                {
+                    int x = i / 1600, y = i / 40 % 40, z = i % 40;
+                    double r2 = (x - 19.5) * (x - 19.5) + (y - 19.5) * (y - 19.5) + (z - 19.5) * (z - 19.5);
+                    grid.Append($"{x} {y} {z} {Math.Exp(-r2 / width):0.######}\n");
+                }
+                File.WriteAllText("/Users/admin/td4.xyz", grid.ToString());
+                Assert.Equal("", Host.Run("isosurface"));
+                Mesh mesh = MeshOf("testDX");
+                Assert.NotEmpty(mesh.triangles);
+                // The grid's steps differ per axis, so exp(-r^2/width) = isoValue / Bohr, r in grid
+                // steps, is an ellipsoid around the grid's centre, mirrored in x as every vertex is.
+                Vector3 step = new Vector3(0.24077554f, 0.25929675f, 0.13494013f);
+                Vector3 centre = new Vector3(-4.825279f, -5.1516995f, -2.6459615f) + 19.5f * step;
+                centre.x = -centre.x;
+                float r = MathF.Sqrt(-width * MathF.Log(viewer.isoValue / Bohr));
+                Assert.All(mesh.vertices, v =>
+                {
+                    Vector3 d = v - centre;
+                    float x = d.x / step.x, y = d.y / step.y, z = d.z / step.z;
+                    Assert.InRange(MathF.Sqrt(x * x + y * y + z * z) / r, 0.97f, 1.03f);
+                });
+            }
         }
         finally
         {

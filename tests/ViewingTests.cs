@@ -37,8 +37,10 @@ public class ViewingTests : ViewerTest
         viewer = Host.Load(RuntimePlatform.Android);
         Open("water.xyz", Water);
         Host.Run("touch began 600 300");
+        Host.Run("touch moved 610 300");
         Host.Run("touch moved 620 300");
-        Assert.NotEqual(0f, Pivot.eulerAngles.y);
+        // The pivot turns by what the finger moved in all, 20 px.
+        Assert.Equal(360f - 20f * viewer.rotSpeedMobile * Mathf.Deg2Rad, Pivot.eulerAngles.y, 2);
     }
 
     [Fact]
@@ -154,18 +156,27 @@ public class ViewingTests : ViewerTest
     }
 
     [Fact]
-    public void ScreenGrabMakesTheFolderThenSavesAScreenSizedPng()
+    public void ScreenGrabMakesTheFolderAndSavesAScreenSizedPng()
     {
+        Host.Run("set isTransparentPNG true");
         Assert.Contains("Directory Created", Host.Run("screenGrab"));
         string folder = Directory.GetDirectories(Path.Combine(dir, "Documents")).Single();
-        Assert.Empty(Directory.GetFiles(folder));
-        Assert.True(Find("Canvas").GetComponent<Canvas>().enabled);
-
-        Host.Run("set isTransparentPNG true");
-        Host.Run("screenGrab");
         byte[] png = File.ReadAllBytes(Directory.GetFiles(folder).Single());
         Assert.Equal((1280, 720, 6), (BigEndian(png, 16), BigEndian(png, 20), (int)png[25]));
         Assert.Equal("Saved", BUI.Instance.shown.header);
+        Assert.True(Find("Canvas").GetComponent<Canvas>().enabled);
+    }
+
+    [Fact]
+    public void AScreenGrabThatCannotBeWrittenSaysSoAndBringsBackTheCanvas()
+    {
+        Host.Run("screenGrab");
+        Host.Run("press Okay!");
+        string folder = Directory.GetDirectories(Path.Combine(dir, "Documents")).Single();
+        Directory.Delete(folder, true);
+        File.WriteAllText(folder, "");
+        Assert.StartsWith("Screenshot not saved:", Host.Run("screenGrab"));
+        Assert.True(Find("Canvas").GetComponent<Canvas>().enabled);
     }
 
     static int BigEndian(byte[] b, int at) => b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3];
