@@ -189,9 +189,9 @@ public partial class openButton : MonoBehaviour
                     myComp.enabled = true;
                 }
                 {
-                    // The timestamp has one-second resolution, so two grabs within the same second
-                    // get the same name and the second overwrites the first.
-                    string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
+                    // The timestamp counts milliseconds, so two grabs within the same second get
+                    // names of their own.
+                    string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".png";
 
                     System.IO.File.WriteAllBytes(filename, bytes);
 
@@ -256,7 +256,7 @@ public partial class openButton : MonoBehaviour
                     myComp.enabled = true;
                 }
                 {
-                    string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
+                    string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".png";
 
                     System.IO.File.WriteAllBytes(filename, bytes);
 
@@ -316,7 +316,7 @@ public partial class openButton : MonoBehaviour
                     myComp.enabled = true;
                 }
                 {
-                    string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".png";
+                    string filename = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments).Replace("\\", "/") + "/CrysX-Screen Grabs/Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff") + ".png";
 
                     System.IO.File.WriteAllBytes(filename, bytes);
 
@@ -336,7 +336,7 @@ public partial class openButton : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
             {
-                string name = "Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+                string name = "Crystal_Viewer_screenGrab_" + System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
                 StartCoroutine(TakeAndSaveScreenshotAndroid(name));
                 m_MyText.text += "\n File saved at: Camera Roll/CrysX Screen Grabs/" + name;
 

@@ -165,6 +165,9 @@ public class ViewingTests : ViewerTest
         Assert.Equal((1280, 720, 6), (BigEndian(png, 16), BigEndian(png, 20), (int)png[25]));
         Assert.Equal("Saved", BUI.Instance.shown.header);
         Assert.True(Find("Canvas").GetComponent<Canvas>().enabled);
+        Host.Run("press Okay!");
+        Host.Run("screenGrab");
+        Assert.Equal(2, Directory.GetFiles(folder).Length);
     }
 
     [Fact]
