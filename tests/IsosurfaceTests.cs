@@ -91,6 +91,11 @@ public class IsosurfaceTests : ViewerTest
     {
         bool madeFolder = !Directory.Exists("/Users/admin");
         Directory.CreateDirectory("/Users/admin");
+        // The grid's steps differ per axis, so exp(-r^2/width) = isoValue / Bohr, r in grid steps,
+        // is an ellipsoid around the grid's centre, mirrored in x as every vertex is.
+        Vector3 step = new Vector3(0.24077554f, 0.25929675f, 0.13494013f);
+        Vector3 centre = new Vector3(-4.825279f, -5.1516995f, -2.6459615f) + 19.5f * step;
+        centre.x = -centre.x;
         try
         {
             // A second call reads the file as it is then, not the values of the first.
@@ -107,11 +112,6 @@ public class IsosurfaceTests : ViewerTest
                 Assert.Equal("", Host.Run("isosurface"));
                 Mesh mesh = MeshOf("testDX");
                 Assert.NotEmpty(mesh.triangles);
-                // The grid's steps differ per axis, so exp(-r^2/width) = isoValue / Bohr, r in grid
-                // steps, is an ellipsoid around the grid's centre, mirrored in x as every vertex is.
-                Vector3 step = new Vector3(0.24077554f, 0.25929675f, 0.13494013f);
-                Vector3 centre = new Vector3(-4.825279f, -5.1516995f, -2.6459615f) + 19.5f * step;
-                centre.x = -centre.x;
                 float r = MathF.Sqrt(-width * MathF.Log(viewer.isoValue / Bohr));
                 Assert.All(mesh.vertices, v =>
                 {
