@@ -234,10 +234,10 @@ public partial class openButton : MonoBehaviour
                                 //This below changes the other side of the bond (ie change the half bond colored by atom A to atom B)
                                 GameObject hit2 = GameObject.Find("Bond_" + bondParse[2] + "_" + bondParse[1]);
                                 Material mat2 = new Material(Shader.Find("Standard"));
-                                Color32 color32bc = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 2], 170);
+                                Color32 color32ba = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 2], 170);
                                 mat2.SetFloat("_Metallic", 0.41f);
                                 mat2.SetFloat("_Glossiness", 0.56f);
-                                mat2.SetColor("_Color", (Color)color32bc);
+                                mat2.SetColor("_Color", (Color)color32ba);
                                 //_Mode was set to "Fade". This is now changed to "transparency"
                                 mat2.SetFloat("_Mode", 3);
                                 mat2.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -257,12 +257,12 @@ public partial class openButton : MonoBehaviour
                                 // Every unit cell edge gets one shared new material. Selected
                                 // edges use grey at alpha 75, and deselecting restores alpha 255.
                                 Material tempMaterial1 = new Material(Shader.Find("Standard"));
-                                Color32 tempColor325 = new Color32(121,126,135,75);
+                                Color32 tempColor32 = new Color32(121,126,135,75);
                                 
                                 
                                 tempMaterial1.SetFloat("_Metallic", 0.41f);
                                 tempMaterial1.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial1.SetColor("_Color", (Color)tempColor325);
+                                tempMaterial1.SetColor("_Color", (Color)tempColor32);
                                 tempMaterial1.SetFloat("_Mode", 3);
                                 tempMaterial1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                 tempMaterial1.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -427,10 +427,10 @@ public partial class openButton : MonoBehaviour
                                 //This below changes the other side of the bond (ie change the half bond colored by atom A to atom B)
                                 GameObject hit2 = GameObject.Find("Bond_" + bondParse[2] + "_" + bondParse[1]);
                                 Material mat2 = new Material(Shader.Find("Standard"));
-                                Color32 color32bc = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 2], 255);
+                                Color32 color32ba = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 2], 255);
                                 mat2.SetFloat("_Metallic", 0.41f);
                                 mat2.SetFloat("_Glossiness", 0.56f);
-                                mat2.SetColor("_Color", (Color)color32bc);
+                                mat2.SetColor("_Color", (Color)color32ba);
                                 //_Mode was set to "Fade". This is now changed to "transparency"
                                 mat2.SetFloat("_Mode", 3);
                                 mat2.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -447,12 +447,12 @@ public partial class openButton : MonoBehaviour
                                 m_MyText.text = m_MyText.text + "\nUnselected Item: " + hit.transform.name;
 
                                 Material tempMaterial1 = new Material(Shader.Find("Standard"));
-                                Color32 tempColor325 = new Color32(121, 126, 135, 255);
+                                Color32 tempColor32 = new Color32(121, 126, 135, 255);
 
 
                                 tempMaterial1.SetFloat("_Metallic", 0.41f);
                                 tempMaterial1.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial1.SetColor("_Color", (Color)tempColor325);
+                                tempMaterial1.SetColor("_Color", (Color)tempColor32);
                                 tempMaterial1.SetFloat("_Mode", 3);
                                 tempMaterial1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                 tempMaterial1.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -603,8 +603,8 @@ public partial class openButton : MonoBehaviour
             Vector3 temp = new Vector3(1.0f, 1.0f, 1.0f);
             gridSizeSlider.transform.localScale = temp;
             unitSizeSlider.transform.localScale = temp;
-            gridSizeDummytext1.transform.localScale = temp;
-            unitSizeDummytext2.transform.localScale = temp;
+            gridSizeDummyText.transform.localScale = temp;
+            unitSizeDummyText.transform.localScale = temp;
 
             if (Input.GetMouseButtonDown(0))
             {
@@ -643,8 +643,8 @@ public partial class openButton : MonoBehaviour
             Vector3 temp = new Vector3(0.0f, 0.0f, 0.0f);
             gridSizeSlider.transform.localScale = temp;
             unitSizeSlider.transform.localScale = temp;
-            gridSizeDummytext1.transform.localScale = temp;
-            unitSizeDummytext2.transform.localScale = temp;
+            gridSizeDummyText.transform.localScale = temp;
+            unitSizeDummyText.transform.localScale = temp;
         }
 
     }

@@ -152,10 +152,10 @@ public partial class openButton : MonoBehaviour
 
         for (var i = 0; i < nat; i++)
         {
-            s = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            s.AddComponent<MeshCollider>();    // creates a collider 
-            s.tag = "Atom";
-            s.name = (i).ToString();
+            atomSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            atomSphere.AddComponent<MeshCollider>();    // creates a collider 
+            atomSphere.tag = "Atom";
+            atomSphere.name = (i).ToString();
 
             pseudoAtomId.Add(i);
 
@@ -164,18 +164,18 @@ public partial class openButton : MonoBehaviour
             atomMaterial.SetFloat("_Metallic", 0.41f);
             atomMaterial.SetFloat("_Glossiness", 0.56f);
             atomMaterial.color = atomColorRGB;
-            s.GetComponent<Renderer>().material = atomMaterial;
+            atomSphere.GetComponent<Renderer>().material = atomMaterial;
 
             // The primitive's rendered height is read so the scale lands on the tabulated radius
             // whatever the mesh size; all three axes use the y size to stay round.
-            float currentYDiameter = (s.GetComponent<Renderer>().bounds.size.y);
-            Vector3 currentSphereScale = s.transform.localScale;
+            float currentYDiameter = (atomSphere.GetComponent<Renderer>().bounds.size.y);
+            Vector3 currentSphereScale = atomSphere.transform.localScale;
             currentSphereScale.x = currentSphereScale.x * float.Parse(atomicRadius[atomNameIndex[i]]) / currentYDiameter;
             currentSphereScale.y = currentSphereScale.y * float.Parse(atomicRadius[atomNameIndex[i]]) / currentYDiameter;
             currentSphereScale.z = currentSphereScale.z * float.Parse(atomicRadius[atomNameIndex[i]]) / currentYDiameter;
-            s.transform.localScale = currentSphereScale;
-            s.transform.position = new Vector3((float) (xPos[i]), (float) (yPos[i]), (float) (zPos[i]));
-            s.transform.parent = emptyParentRotationPivot.transform;
+            atomSphere.transform.localScale = currentSphereScale;
+            atomSphere.transform.position = new Vector3((float) (xPos[i]), (float) (yPos[i]), (float) (zPos[i]));
+            atomSphere.transform.parent = emptyParentRotationPivot.transform;
             GameObject textGO = new GameObject();
             textGO.name = (i).ToString() + "textLabel";
             textGO.tag = "TextLabel";
@@ -185,10 +185,10 @@ public partial class openButton : MonoBehaviour
             textMesh.characterSize = 0.1f;
             textMesh.fontSize = 50;
             textMesh.color = Color.black;
-            textGO.transform.position = s.transform.position;
+            textGO.transform.position = atomSphere.transform.position;
             // localPosition is set before parenting, and the pivot sits at the origin, so this
             // equals the world position already set.
-            textMesh.transform.localPosition = s.transform.position;
+            textMesh.transform.localPosition = atomSphere.transform.position;
             textGO.transform.parent = emptyParentRotationPivot.transform;
             // Labels face the camera once at creation; m_cam must be assigned before drawAtoms is
             // called.
@@ -589,7 +589,7 @@ public partial class openButton : MonoBehaviour
         // With a positive atom count density data starts at line 8, so only atom rows at 7..6+nat
         // are skipped before it; the else-if order makes atom rows win where the two ranges
         // overlap.
-        int line2Start = 8;
+        int densityStartLine = 8;
         // Bohr-to-Angstrom factor; every origin, step vector and atom coordinate is multiplied by
         // it, e.g. a step of 0.2 becomes about 0.106.
         float scaleUnit = 0.529177f;
@@ -623,7 +623,7 @@ public partial class openButton : MonoBehaviour
                             // A negative atom count marks an extra header line after the atoms, so
                             // density starts one line later: with 3 atoms, 8 + 3 = 11, while the
                             // atom rows still end at line 6 + nat.
-                            line2Start = 8 + nat;
+                            densityStartLine = 8 + nat;
                         }
                         line3.x = float.Parse(parts[1]) * scaleUnit;
                         oriXInv.x = float.Parse(parts[1]) * scaleUnit;
@@ -698,7 +698,7 @@ public partial class openButton : MonoBehaviour
 
                     m_MyText.text = m_MyText.text + "\n" + wholeLine;
                 }
-                else if (line >= line2Start)
+                else if (line >= densityStartLine)
                 {
                     // The density block is split on plain spaces only, so tabs inside a row would
                     // make float.Parse throw; every token on a line fills the next grid slot in
@@ -803,9 +803,9 @@ public partial class openButton : MonoBehaviour
         }
     }
 
-    private Material createParticleMaterial(Shader particleShder)
+    private Material createParticleMaterial(Shader particleShader)
     {
-        Material particleMat = new Material(particleShder);
+        Material particleMat = new Material(particleShader);
 
         Texture defaultPartTexture = null;
         var listPartTextures = Resources.FindObjectsOfTypeAll<Texture>();
@@ -820,7 +820,7 @@ public partial class openButton : MonoBehaviour
         particleMat.mainTexture = defaultPartTexture;
         return particleMat;
     }
-    void SafeDestory(GameObject obj)
+    void SafeDestroy(GameObject obj)
     {
         if (obj != null)
         {
@@ -834,27 +834,27 @@ public partial class openButton : MonoBehaviour
         // new isovalue does not stack copies.
         if (GameObject.Find("isosurfacePos"))
         {
-            SafeDestory(GameObject.Find("isosurfacePos"));
+            SafeDestroy(GameObject.Find("isosurfacePos"));
         }
         if (GameObject.Find("isosurfaceNeg"))
         {
-            SafeDestory(GameObject.Find("isosurfaceNeg"));
+            SafeDestroy(GameObject.Find("isosurfaceNeg"));
         }
         if(GameObject.Find("isosurfacePos Particle System"))
         {
-            SafeDestory(GameObject.Find("isosurfacePos Particle System"));
+            SafeDestroy(GameObject.Find("isosurfacePos Particle System"));
         }
         if (GameObject.Find("isosurfaceNeg Particle System"))
         {
-            SafeDestory(GameObject.Find("isosurfaceNeg Particle System"));
+            SafeDestroy(GameObject.Find("isosurfaceNeg Particle System"));
         }
         if (GameObject.Find("isosurfacePos_Parent"))
         {
-            SafeDestory(GameObject.Find("isosurfacePos_Parent"));
+            SafeDestroy(GameObject.Find("isosurfacePos_Parent"));
         }
         if (GameObject.Find("isosurfaceNeg_Parent"))
         {
-            SafeDestory(GameObject.Find("isosurfaceNeg_Parent"));
+            SafeDestroy(GameObject.Find("isosurfaceNeg_Parent"));
         }
         watch = new Stopwatch();
 
@@ -1087,17 +1087,17 @@ public partial class openButton : MonoBehaviour
         }
 
         //make sure the list is sorted, but use a new array
-        float[] sortedPNumbers = (float[])sourceNumbers.Clone();
-        Array.Sort(sortedPNumbers);
+        float[] sortedNumbers = (float[])sourceNumbers.Clone();
+        Array.Sort(sortedNumbers);
 
         //get the median
-        int size = sortedPNumbers.Length;
+        int size = sortedNumbers.Length;
         int mid = size / 2;
         if (size % 2 == 0)
         {
-            return (sortedPNumbers[mid] + sortedPNumbers[mid - 1]) / 2f;
+            return (sortedNumbers[mid] + sortedNumbers[mid - 1]) / 2f;
         }
-        return sortedPNumbers[mid];
+        return sortedNumbers[mid];
     }
     /// <summary>
     /// mXparser returns NaN rather than throwing for an expression it cannot evaluate.

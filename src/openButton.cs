@@ -20,7 +20,7 @@ using UnityEngine.Experimental.Rendering;
 
 public partial class openButton : MonoBehaviour
 {
-    GameObject s; GameObject cyl1; GameObject cyl2; string _path;
+    GameObject atomSphere; GameObject cyl1; GameObject cyl2; string _path;
 
     public TMP_Text m_MyText;
     public string natString;
@@ -92,7 +92,7 @@ public partial class openButton : MonoBehaviour
     public Vector3 drawMoleculeTempPosition;
 
     private GameObject gridSizeSlider, unitSizeSlider;
-    private GameObject gridSizeDummytext1, unitSizeDummytext2;
+    private GameObject gridSizeDummyText, unitSizeDummyText;
     private bool takeHiResShot = false;
 
     private string urlDownloadedString;
@@ -261,8 +261,8 @@ public partial class openButton : MonoBehaviour
 
         gridSizeSlider = GameObject.Find("GridSize");
         unitSizeSlider = GameObject.Find("UnitSize");
-        gridSizeDummytext1 = GameObject.Find("DummyTextGridSize");
-        unitSizeDummytext2 = GameObject.Find("DummyTextUnitSize");
+        gridSizeDummyText = GameObject.Find("DummyTextGridSize");
+        unitSizeDummyText = GameObject.Find("DummyTextUnitSize");
 
         if (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.WindowsPlayer
             || Application.platform == RuntimePlatform.LinuxEditor || Application.platform == RuntimePlatform.LinuxPlayer
@@ -354,12 +354,12 @@ public partial class openButton : MonoBehaviour
         emptyParentRotationPivot.transform.position = new Vector3(0, 0, 0);
         m_cam.transform.localPosition = new Vector3(-640.3404f, -360f, -147.6908f);        
 
-        StartCoroutine(screen__shot_(i));
+        StartCoroutine(screenShotFrame(i));
         yield return null;
 
 
     }
-    private IEnumerator screen__shot_(int i)
+    private IEnumerator screenShotFrame(int i)
     {       
         UnityEngine.Debug.Log("Here");
 
