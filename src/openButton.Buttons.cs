@@ -141,11 +141,9 @@ public partial class openButton : MonoBehaviour
         {
             if (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor)
             {
-                int resWidth = Screen.width; ;
+                int resWidth = Screen.width;
                 int resHeight = Screen.height;
                 Vector3 oldCamPos = m_cam.transform.position;
-
-                Vector3 offset = oldCamPos - new Vector3(0, 0, 10);
 
                 RenderTexture rt = new RenderTexture(resWidth, resHeight, 24);
                 m_cam.targetTexture = rt;
@@ -213,11 +211,9 @@ public partial class openButton : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
             {
-                int resWidth = Screen.width; ;
+                int resWidth = Screen.width;
                 int resHeight = Screen.height;
                 Vector3 oldCamPos = m_cam.transform.position;
-
-                Vector3 offset = oldCamPos - new Vector3(0, 0, 10);
 
                 RenderTexture rt = new RenderTexture(resWidth, resHeight, 24);
                 m_cam.targetTexture = rt;
@@ -276,11 +272,9 @@ public partial class openButton : MonoBehaviour
             }
             else if (Application.platform == RuntimePlatform.LinuxPlayer || Application.platform == RuntimePlatform.LinuxEditor)
             {
-                int resWidth = Screen.width; ;
+                int resWidth = Screen.width;
                 int resHeight = Screen.height;
                 Vector3 oldCamPos = m_cam.transform.position;
-
-                Vector3 offset = oldCamPos - new Vector3(0, 0, 10);
 
                 RenderTexture rt = new RenderTexture(resWidth, resHeight, 24);
                 m_cam.targetTexture = rt;
@@ -361,11 +355,9 @@ public partial class openButton : MonoBehaviour
     {
        yield return new WaitForEndOfFrame();
 
-        int resWidth = Screen.width; ;
+        int resWidth = Screen.width;
         int resHeight = Screen.height;
         Vector3 oldCamPos = m_cam.transform.position;
-
-        Vector3 offset = oldCamPos - new Vector3(0, 0, 10);
 
         // Mobile uses a 32-bit depth buffer, where desktop uses 24.
         RenderTexture rt = new RenderTexture(resWidth, resHeight, 32);

@@ -50,9 +50,6 @@ public partial class openButton : MonoBehaviour
                 yaw = rotSpeed * Input.GetAxis("Mouse X") * Mathf.Deg2Rad;
                 pitch = rotSpeed * Input.GetAxis("Mouse Y") * Mathf.Deg2Rad;
 
-                Quaternion rotX = Quaternion.AngleAxis(-yaw, Vector3.up);
-                Quaternion rotY = Quaternion.AngleAxis(pitch, Vector3.right);
-
                 // Rotating the pivot turns every molecule model parented under it together.
                 emptyParentRotationPivot.transform.Rotate(Vector3.up, -yaw);
                 emptyParentRotationPivot.transform.Rotate(Vector3.right, pitch);
@@ -140,7 +137,7 @@ public partial class openButton : MonoBehaviour
                                 //This is changed to change opacity of a latticePlane when it is selected.
                                 tempMaterial.SetFloat("_Metallic", 0.41f);
                                 tempMaterial.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial.SetColor("_Color", (Color)tempColor32);
+                                tempMaterial.SetColor("_Color", tempColor32);
                                 // Mode 3 on the Standard shader only takes effect together with
                                 // the blend, ZWrite and keyword settings below. Setting the float
                                 // alone leaves the material rendering as opaque.
@@ -184,7 +181,7 @@ public partial class openButton : MonoBehaviour
                                 tempColor32.a = 75;
                                 tempMaterial.SetFloat("_Metallic", 0.41f);
                                 tempMaterial.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial.SetColor("_Color", (Color)tempColor32);
+                                tempMaterial.SetColor("_Color", tempColor32);
                                 tempMaterial.SetFloat("_Mode", 3);
                                 tempMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                 tempMaterial.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -217,7 +214,7 @@ public partial class openButton : MonoBehaviour
                                 Color32 color32ab = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[1])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[1])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[1])], 2], 170);
                                 mat1.SetFloat("_Metallic", 0.41f);
                                 mat1.SetFloat("_Glossiness", 0.56f);
-                                mat1.SetColor("_Color", (Color)color32ab);
+                                mat1.SetColor("_Color", color32ab);
                                 //_Mode was set to "Fade". This is now changed to "transparency"
                                 mat1.SetFloat("_Mode", 3);
                                 mat1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -237,7 +234,7 @@ public partial class openButton : MonoBehaviour
                                 Color32 color32ba = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 2], 170);
                                 mat2.SetFloat("_Metallic", 0.41f);
                                 mat2.SetFloat("_Glossiness", 0.56f);
-                                mat2.SetColor("_Color", (Color)color32ba);
+                                mat2.SetColor("_Color", color32ba);
                                 //_Mode was set to "Fade". This is now changed to "transparency"
                                 mat2.SetFloat("_Mode", 3);
                                 mat2.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -262,7 +259,7 @@ public partial class openButton : MonoBehaviour
                                 
                                 tempMaterial1.SetFloat("_Metallic", 0.41f);
                                 tempMaterial1.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial1.SetColor("_Color", (Color)tempColor32);
+                                tempMaterial1.SetColor("_Color", tempColor32);
                                 tempMaterial1.SetFloat("_Mode", 3);
                                 tempMaterial1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                 tempMaterial1.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -301,7 +298,7 @@ public partial class openButton : MonoBehaviour
                                     Color32 tempColor32 = new Color32((byte)CPKcolorRGB[pseudoAtomIndex[pseudoAtomId.IndexOf(int.Parse(hit.transform.name))], 0], (byte)CPKcolorRGB[pseudoAtomIndex[pseudoAtomId.IndexOf(int.Parse(hit.transform.name))], 1], (byte)CPKcolorRGB[pseudoAtomIndex[pseudoAtomId.IndexOf(int.Parse(hit.transform.name))], 2], 170);
                                     tempMaterial2.SetFloat("_Metallic", 0.41f);
                                     tempMaterial2.SetFloat("_Glossiness", 0.56f);
-                                    tempMaterial2.SetColor("_Color", (Color)tempColor32);
+                                    tempMaterial2.SetColor("_Color", tempColor32);
                                     tempMaterial2.SetFloat("_Mode", 3);
                                     tempMaterial2.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                     tempMaterial2.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -353,7 +350,7 @@ public partial class openButton : MonoBehaviour
 
                                 tempMaterial.SetFloat("_Metallic", 0.41f);
                                 tempMaterial.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial.SetColor("_Color", (Color)tempColor32);
+                                tempMaterial.SetColor("_Color", tempColor32);
                                 tempMaterial.SetFloat("_Mode", 3);
                                 tempMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                 tempMaterial.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -388,7 +385,7 @@ public partial class openButton : MonoBehaviour
                                 // Deselecting an arrow changes only colour and surface values. The
                                 // transparent blend settings from selection stay on the material.
                                 tempColor32.a = 167;
-                                tempMaterial.SetColor("_Color", (Color)tempColor32);
+                                tempMaterial.SetColor("_Color", tempColor32);
                                 tempMaterial.SetFloat("_Metallic", 0f);
                                 tempMaterial.SetFloat("_Glossiness", 0.56f);
                                 hit.transform.GetComponent<Renderer>().material = tempMaterial;
@@ -410,7 +407,7 @@ public partial class openButton : MonoBehaviour
                                 Color32 color32ab = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[1])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[1])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[1])], 2], 255);
                                 mat1.SetFloat("_Metallic", 0.41f);
                                 mat1.SetFloat("_Glossiness", 0.56f);
-                                mat1.SetColor("_Color", (Color)color32ab);
+                                mat1.SetColor("_Color", color32ab);
                                 //_Mode was set to "Fade". This is now changed to "transparency"
                                 mat1.SetFloat("_Mode", 3);
                                 mat1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -430,7 +427,7 @@ public partial class openButton : MonoBehaviour
                                 Color32 color32ba = new Color32(((byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 0]), (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 1], (byte)CPKcolorRGB[pseudoAtomIndex[int.Parse(bondParse[2])], 2], 255);
                                 mat2.SetFloat("_Metallic", 0.41f);
                                 mat2.SetFloat("_Glossiness", 0.56f);
-                                mat2.SetColor("_Color", (Color)color32ba);
+                                mat2.SetColor("_Color", color32ba);
                                 //_Mode was set to "Fade". This is now changed to "transparency"
                                 mat2.SetFloat("_Mode", 3);
                                 mat2.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
@@ -452,7 +449,7 @@ public partial class openButton : MonoBehaviour
 
                                 tempMaterial1.SetFloat("_Metallic", 0.41f);
                                 tempMaterial1.SetFloat("_Glossiness", 0.56f);
-                                tempMaterial1.SetColor("_Color", (Color)tempColor32);
+                                tempMaterial1.SetColor("_Color", tempColor32);
                                 tempMaterial1.SetFloat("_Mode", 3);
                                 tempMaterial1.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                                 tempMaterial1.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -481,7 +478,7 @@ public partial class openButton : MonoBehaviour
                                 tempMaterial2.SetFloat("_Glossiness", 0.56f);
                                 // The restored atom material is a fresh Standard material left in
                                 // its default opaque mode.
-                                tempMaterial2.color = (Color)tempColor32;
+                                tempMaterial2.color = tempColor32;
                                 hit.transform.GetComponent<Renderer>().material = tempMaterial2;
 
                                 GameObject[] atomsFound = FindGameObjectsWithName(hit.transform.name);

@@ -132,7 +132,7 @@ public partial class openButton : MonoBehaviour
 
                 // Labels are gathered by tag after drawAtoms, so this list holds every object
                 // tagged TextLabel in the scene, not just this file's.
-                textLabelsAtoms = Enumerable.ToList<GameObject>(GameObject.FindGameObjectsWithTag("TextLabel"));
+                textLabelsAtoms = GameObject.FindGameObjectsWithTag("TextLabel").ToList();
 
                 Debug.Log("number of text labels " + textLabelsAtoms.Count);
                     
@@ -160,7 +160,7 @@ public partial class openButton : MonoBehaviour
             pseudoAtomId.Add(i);
 
             Material atomMaterial = new Material(Shader.Find("Standard"));
-            Color32 atomColorRGB = new Color32((byte)CPKcolorRGB[atomNameIndex[i],0], (byte)CPKcolorRGB[atomNameIndex[i], 1], (byte)CPKcolorRGB[atomNameIndex[i], 2], (byte) 255);
+            Color32 atomColorRGB = new Color32((byte)CPKcolorRGB[atomNameIndex[i],0], (byte)CPKcolorRGB[atomNameIndex[i], 1], (byte)CPKcolorRGB[atomNameIndex[i], 2], 255);
             atomMaterial.SetFloat("_Metallic", 0.41f);
             atomMaterial.SetFloat("_Glossiness", 0.56f);
             atomMaterial.color = atomColorRGB;
@@ -234,7 +234,7 @@ public partial class openButton : MonoBehaviour
         Material bondMaterial = new Material(Shader.Find("Standard"));
         bondMaterial.SetFloat("_Metallic", 0.41f);
         bondMaterial.SetFloat("_Glossiness", 0.56f);
-        bondMaterial.color = new Color32((byte)CPKcolorRGB[atomNameIndex[atom], 0], (byte)CPKcolorRGB[atomNameIndex[atom], 1], (byte)CPKcolorRGB[atomNameIndex[atom], 2], (byte)255);
+        bondMaterial.color = new Color32((byte)CPKcolorRGB[atomNameIndex[atom], 0], (byte)CPKcolorRGB[atomNameIndex[atom], 1], (byte)CPKcolorRGB[atomNameIndex[atom], 2], 255);
         this.drawCylindricalLineVector(end, start, bondMaterial, emptyParentRotationPivot);
         Transform pivot = emptyParentRotationPivot.transform;
         pivot.GetChild(pivot.childCount - 1).name = "Bond_" + atom + "_" + otherAtom;
@@ -593,8 +593,6 @@ public partial class openButton : MonoBehaviour
         // Bohr-to-Angstrom factor; every origin, step vector and atom coordinate is multiplied by
         // it, e.g. a step of 0.2 becomes about 0.106.
         float scaleUnit = 0.529177f;
-        Vector3 line3;
-        line3 = Vector3.zero;
         int densCount = 0;
         using (StringReader str = new StringReader(lines))
         {
@@ -625,7 +623,6 @@ public partial class openButton : MonoBehaviour
                             // atom rows still end at line 6 + nat.
                             densityStartLine = 8 + nat;
                         }
-                        line3.x = float.Parse(parts[1]) * scaleUnit;
                         oriXInv.x = float.Parse(parts[1]) * scaleUnit;
                         oriXInv.y = float.Parse(parts[2]) * scaleUnit;
                         oriXInv.z = float.Parse(parts[3]) * scaleUnit;
@@ -788,13 +785,13 @@ public partial class openButton : MonoBehaviour
 
                 m_cam = (transform.Find("Main Camera")).gameObject.GetComponent<Camera>();
 
-                m_cam.transform.position = new Vector3((float) (emptyParentRotationPivot.transform.position.x), (float) (emptyParentRotationPivot.transform.position.y), (float)(emptyParentRotationPivot.transform.position.z - 15));
+                m_cam.transform.position = new Vector3(emptyParentRotationPivot.transform.position.x, emptyParentRotationPivot.transform.position.y, emptyParentRotationPivot.transform.position.z - 15);
                 this.drawAtoms();
                 this.drawBonds();
                
                 isMoleculeOpened = true;
 
-                textLabelsAtoms = Enumerable.ToList<GameObject>(GameObject.FindGameObjectsWithTag("TextLabel"));
+                textLabelsAtoms = GameObject.FindGameObjectsWithTag("TextLabel").ToList();
 
                 Debug.Log("number of text labels " + textLabelsAtoms.Count());
                 
@@ -1121,7 +1118,7 @@ public partial class openButton : MonoBehaviour
     {
         Destroy(GameObject.Find("AxisOrigin"));
         Material atomMaterial = new Material(Shader.Find("Standard"));
-        Color32 atomColorRGB = new Color32((byte)121, (byte)126, (byte)135, (byte)255);
+        Color32 atomColorRGB = new Color32(121, 126, 135, 255);
         atomMaterial.SetFloat("_Metallic", 0.41f);
         atomMaterial.SetFloat("_Glossiness", 0.56f);
         atomMaterial.color = atomColorRGB;

@@ -308,7 +308,6 @@ public partial class openButton : MonoBehaviour
             int resWidth = Screen.height;
             int resHeight = Screen.width;
 
-            var finalPosition = m_cam.transform.position - new Vector3(0, 0, 10);
             RenderTexture rt = new RenderTexture(resHeight, resWidth, 24);
             m_cam.targetTexture = rt;
             Texture2D screenShot;
@@ -371,7 +370,6 @@ public partial class openButton : MonoBehaviour
         int resWidth = Screen.height;
         int resHeight = Screen.width;
 
-        var finalPosition = m_cam.transform.position - new Vector3(0, 0, 10);
         RenderTexture rt = new RenderTexture(resHeight, resWidth, 24);
         m_cam.targetTexture = rt;
         Texture2D screenShot;
@@ -810,9 +808,6 @@ public partial class openButton : MonoBehaviour
         // rotSpeed of 100 with a delta of 1 turns the model about 1.75 degrees.
         yaw = rotSpeed * Input.GetAxis("Mouse X") * Mathf.Deg2Rad;
         pitch = rotSpeed * Input.GetAxis("Mouse Y") * Mathf.Deg2Rad;
-
-        var yawRot = Quaternion.AngleAxis(-yaw, Vector3.up);
-        var pitchRot = Quaternion.AngleAxis(pitch, Vector3.right);
 
         // The rotations are applied in world space, yaw about up and then pitch about right, so
         // dragging always turns the model relative to the screen whatever its current orientation.
