@@ -68,7 +68,6 @@ public partial class openButton : MonoBehaviour
         }
     }
     
-    //will need four methods for each of the camera pans
     public void upButton()
     {
         m_cam.transform.Translate(new Vector3(0, -0.2f, 0));

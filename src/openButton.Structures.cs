@@ -25,15 +25,15 @@ public partial class openButton : MonoBehaviour
 
         using (StringReader str = new StringReader(lines))
         {
-            // 2. Define string to hold file data and int to hold current line
+            // Define string to hold file data and int to hold current line
             string wholeLine = string.Empty;
             int line = 1;
             int k = 0;
 
-            // 3. Read line by line the file
+            // Read line by line the file
             while ((wholeLine = str.ReadLine()) != null)
             {
-                // 4. Split the loaded text, with an empty space and the first line, that contains the number of atoms, the ground energy, etc, being removed
+                // Split the loaded text, with an empty space and the first line, that contains the number of atoms, the ground energy, etc, being removed
                 if (line == 1)
                 {
                     nat = 0;
@@ -596,13 +596,13 @@ public partial class openButton : MonoBehaviour
         int densCount = 0;
         using (StringReader str = new StringReader(lines))
         {
-            // 2. Define string to hold file data and int to hold current line
+            // Define string to hold file data and int to hold current line
             string wholeLine = string.Empty;
             int line = 1;
             int k = 0;
             string[] parts;
 
-            // 3. Read line by line the file
+            // Read line by line the file
             while ((wholeLine = str.ReadLine()) != null)
             {
                 if (line == 3)

@@ -246,7 +246,7 @@ public partial class openButton : MonoBehaviour
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) { m_cam.allowHDR = false; }//to fix quality of materials in Android
 
         emptyParentRotationPivot = new GameObject();
-        emptyParentRotationPivot.transform.position = new Vector3(0, 0, 0); //Moved from update() to Start()
+        emptyParentRotationPivot.transform.position = new Vector3(0, 0, 0);
 
         emptyObjectForRotationAxis = new GameObject();
         emptyObjectForRotationAxis.transform.position = new Vector3(0, 0, 0);
