@@ -595,9 +595,9 @@ public partial class openButton : MonoBehaviour
         watch.Start();
 
         // The checks run in this order and the first match wins, because Contains tests
-        // substrings. ".cif" is tested before anything else, and ".xyz" before ".extxyz": a path
-        // ending in ".extxyz" also contains ".xyz", so it takes the .xyz branch and is sent to the
-        // extended reader only if the text holds "Lattice=".
+        // substrings. ".cif" is tested before anything else, and ".xyz" before ".extxyz": a ".xyz"
+        // file is sent to the extended reader if its text holds "Lattice=", while a path ending in
+        // ".extxyz" or ".exyz" holds no ".xyz" and takes its own branch.
         if (filepath.Contains(".cif"))
         {
             m_MyText.text = filepath;
